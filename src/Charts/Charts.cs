@@ -1,0 +1,4 @@
+namespace CyleRia.Models.Migration
+{
+    public class Charts : Xcelsius { }
+}

@@ -1,0 +1,10 @@
+namespace CyleRia.Models.EllipseWidget
+{
+    public class Ellipse: Migration.Shapes
+    {
+        public Ellipse()
+        {
+        }
+    }
+
+}

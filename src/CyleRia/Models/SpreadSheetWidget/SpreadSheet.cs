@@ -1,0 +1,7 @@
+namespace CyleRia.Models.SpreadSheetWidget
+{
+    public class SpreadSheet : GridWidget.Grid
+    {
+        public SpreadSheet() : base() { }
+    }
+}

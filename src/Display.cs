@@ -1,0 +1,7 @@
+namespace CyleRia.Models.Migration
+{
+    public class Display : Xcelsius
+    {
+        public decimal rotation { get; set; } = 0;
+    }
+}

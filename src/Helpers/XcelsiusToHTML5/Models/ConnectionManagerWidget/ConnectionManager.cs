@@ -1,0 +1,11 @@
+using CyleRia.Models.Migration;
+
+namespace CyleRia.Models.ConnectionManagerWidget
+{
+    public class ConnectionManager
+    {
+        public string server;
+        public string user;
+        public string pass;
+    }
+}

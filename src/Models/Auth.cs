@@ -1,0 +1,11 @@
+using System.ComponentModel.DataAnnotations;
+using Microsoft.AspNetCore.Mvc;
+
+namespace CyleRia.Models
+{
+  public class Auth
+  {
+    public int id { get; set; }
+    public string auth { get; set; }
+  }
+}

@@ -1,0 +1,8 @@
+using CyleRia.Models.Migration;
+using CyleRia.Models.Transput;
+
+namespace CyleRia.Models.RectangleWidget {
+	public class Rectangle : Shapes {
+		public Rectangle() {}
+	}
+}
