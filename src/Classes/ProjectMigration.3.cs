@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CyleRia.Models;
 using System.Web;
-using static CyleRia.Models.ProjectESRSA;
 
 namespace CyleRia.Classes
 {

@@ -3,10 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IO.Compression;
 using Color = CyleRia.Models.Color;
-using CyleRia.Models.Styles;
-using CyleRia.Models.Blocks;
-using CyleRia.Models.Widgets;
-using CyleRia.Enum;
 using System.Reflection.Metadata;
 
 

@@ -5,7 +5,6 @@ using DRAVEZA.Classes;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CyleRia.Helpers;
 using CyleRia.Models;
 
 

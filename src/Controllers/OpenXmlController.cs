@@ -14,7 +14,7 @@ namespace CyleRia.Controllers
 {
     [Route("api/[controller]")]
     [ApiController]
-    public class OpenXmlController : ControllerBase
+    public class OpenXmlController : Controller
     {
         // --------------------------------------------------------------------------------------------------
         [HttpPost("import/path")]

@@ -1,9 +1,7 @@
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Newtonsoft.Json;
-using CyleRia.ApiFunctions;
 using CyleRia.Classes;
 using CyleRia.Models;
-using CyleRia.Models.Layouts;
 using CyleRia.Models.Migration;
 
 namespace CyleRia.Classes

@@ -14,7 +14,7 @@ namespace CyleRia.Controllers
 {
     [Route("api/[controller]")]
     [ApiController]
-    public class ResthookController : ControllerBase
+    public class ResthookController : Controller
     {
         private readonly DatabaseContext _context;
 

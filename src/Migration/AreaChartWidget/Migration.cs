@@ -6,7 +6,6 @@ using CyleRia.Models.Migration;
 namespace CyleRia.Models.AreaChartWidget;
 
 public partial class Migration{
-    private readonly DatabaseContext _context;
     public async Task<List<Binding>> parseBindingAsync(XElement component){
 
         var bindings = component.Elements("bindings");

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using CyleRia.Models.Bindings;
-using CyleRia.Models.Components;
 using CyleRia.Models.Migration;
 using System.Globalization;
 using System.Security.Cryptography;
@@ -13,8 +12,6 @@ namespace CyleRia.Models.ColumnBarChartWidget;
 
 public partial class Migration
 {
-      private readonly DatabaseContext _context;
-      private readonly List<string> defaultColors;
 
 
     private static void AddDummySeries(ColumnBarChart propertyList, string seriesName, string color)

@@ -1,7 +1,4 @@
-using CyleRia.Models.Dashboards;
-using CyleRia.Models.DataSource;
 using CyleRia.Models.Migration;
-using CyleRia.Models.Slides;
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json;
 using System.Text.Json.Nodes;

@@ -10,7 +10,7 @@ namespace CyleRia.Models.Migration
     public static class Helper
     {
 
-        public static object? parseXMLElement(IEnumerable<XElement> properties, string type, string property)
+        public static dynamic? parseXMLElement(IEnumerable<XElement> properties, string type, string property)
         {
             string? value;
             if(type != "bool")
@@ -52,7 +52,7 @@ namespace CyleRia.Models.Migration
             return null;
         }
 
-        public static object? parseXMLStyle(IEnumerable<XElement> styles, string type, string property)
+        public static dynamic? parseXMLStyle(IEnumerable<XElement> styles, string type, string property)
         {
             string? value;
             if (type != "bool")
@@ -82,7 +82,7 @@ namespace CyleRia.Models.Migration
         // Fills parsing
         // Multiple fill properties to class 
         // https://stackoverflow.com/questions/3763941/creating-new-object-and-initializing-it-from-superclass-object
-        public static object parseXMLFillArray(IEnumerable<XElement> properties, Fill fill)
+        public static dynamic parseXMLFillArray(IEnumerable<XElement> properties, Fill fill)
         {
             // Type 
             // One simplied scenario,only one type onces

@@ -1,5 +1,4 @@
 using CyleRia.Models.Migration;
-using CyleRia.Models.VisualisersWidget;
 
 namespace CyleRia.Models.ScoreCardWidget {
     public class ScoreCard : Display {

@@ -1,5 +1,4 @@
 using CyleRia.Models.ConnectionManagerWidget;
-using CyleRia.Models.Data;
 using CyleRia.Models.Migration;
 using System.Xml.Linq;
 using System.Globalization;

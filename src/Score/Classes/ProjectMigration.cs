@@ -10,9 +10,7 @@ using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
 using System.IO.Compression;
 using System.Text.Encodings.Web;
-using Syncfusion.XlsIO;
 using System.Dynamic;
-using CyleRia.Models.Lexic;
 using System.ComponentModel.DataAnnotations;
 
 namespace CyleRia.Classes

@@ -2,10 +2,8 @@ using Newtonsoft.Json;
 using CyleRia.Models;
 using LabelWidget = CyleRia.Models.LabelWidget.Label;
 using Microsoft.AspNetCore.Http;
-using FileSystemItem = CyleRia.Models.FileSystemItem;
 using CyleRia.Models.Migration;
 
-using ImageJsonObj = CyleRia.Models.Migration.ImageJsonObj;
 
 
 namespace CyleRia.Classes

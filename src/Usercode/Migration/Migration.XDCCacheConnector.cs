@@ -9,7 +9,7 @@ using CyleRia.Models.Bindings;
 using System.Web;
 using DocumentFormat.OpenXml.Spreadsheet;
 using CyleRia.Models.ConnectionManagerWidget;
-using static CyleRia.Models.Migration.XDCCacheConnector;
+using static CyleRia.Models.XDCCacheConnector.XDCCacheConnector;
 
 namespace CyleRia.Models.XDCCacheConnector
 {
@@ -24,7 +24,7 @@ namespace CyleRia.Models.XDCCacheConnector
 
         public object parseComponentProperties(XElement component, CyleRia.Models.ConnectionManagerWidget.ConnectionManager connectionManager = null)
         {
-            var returnObj = new CyleRia.Models.Migration.XDCCacheConnector { };
+            var returnObj = new CyleRia.Models.XDCCacheConnector.XDCCacheConnector { };
 
             var allElements = component.Element("properties").Elements("property");
             bool hasStyles = component.Elements("styles").Any();

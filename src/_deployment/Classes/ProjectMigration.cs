@@ -6,8 +6,6 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CyleRia.Classes;
-using CyleRia.Classes.DdsTable;
-using CyleRia.Classes.Storage;
 using System.Dynamic;
 using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;

@@ -14,7 +14,7 @@ namespace CyleRia.Controllers
 {
     [Route("api/[controller]")]
     [ApiController]
-    public class DRAVATOController : ControllerBase
+    public class DRAVATOController : Controller
     {
         private readonly string pw = "ZIP_PASSWORD_PLACEHOLDER";
 

@@ -5,16 +5,11 @@ using System.Linq;
 using System.Xml.Linq;
 using CyleRia.Models.Bindings;
 using CyleRia.Models.Migration;
-using CyleRia.Data;
-using CyleRia.provider;
-using Range = CyleRia.Models.Bindings.Range;
 
 namespace CyleRia.Models.CombinationChartWidget;
 
 public partial class Migration
 {
-	private readonly DatabaseContext _context;
-	private readonly List<string> defaultColors;
 
 	public async Task<List<Binding>> parseBindingAsync(XElement component)
 	{

@@ -1,5 +1,4 @@
 using System.Xml.Linq;
-using CyleRia.Models.JSON;
 using CyleRia.Models.Bindings;
 using CyleRia.Models.Migration;
 
@@ -7,7 +6,6 @@ namespace CyleRia.Models.ButtonWidget
 {
     public partial class Migration
     {
-        private readonly DatabaseContext _context;
         public async Task<List<Binding>> parseBindingAsync(XElement component)
         {
             var bindings = component.Elements("bindings");

@@ -3,7 +3,7 @@ using CyleRia.Models.Migration;
 
 namespace CyleRia.Models.ButtonWidget; 
 
-public class Migration {
+public partial class Migration {
     public object parseComponentProperties(XElement component, int? parentX = 0, int? parentY = 0) {
         string className = component.Attribute("className").Value;
         IEnumerable<XElement> properties = component.Element("properties").Elements("property");

@@ -12,16 +12,6 @@ namespace CyleRia.Models.LineChartWidget
 
     public partial class Migration
     {
-        private readonly List<string> defaultColors = new List<string>()
-        {
-            "1B3B71",
-            "1E8EB9",
-            "1FC3EA",
-            "24DA6D",
-            "F2E33F",
-            "F9921F",
-            "F10C48",
-        };
         private string[] CalculateDefaultColors(int count)
         {
             List<string> returnValue = new List<string>();

@@ -1,6 +1,4 @@
 using System.Collections.Concurrent;
-using CyleRia.GlobalModels;
-using CyleRia.Models.GlobalModels;
 using CyleRia.Models.LineChartWidget;
 
 namespace CyleRia.Models.LineChartWidget;

@@ -1,8 +1,5 @@
 using CyleRia.Models.Bindings;
-using CyleRia.Models.Logics;
 using CyleRia.Models.Migration;
-using CyleRia.Models.Other;
-using CyleRia.Models.Common;
 
 namespace CyleRia.Models.NothingWidget
 {

@@ -2,18 +2,14 @@ using System.Xml.Linq;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
 using CyleRia.Models.Bindings;
-using CyleRia.Models.Other;
 using System.Linq;
-using CyleRia.Models.Events;
 using Newtonsoft.Json;
-using SixLabors.ImageSharp;
 
 namespace CyleRia.Models.PieChartWidget
 {
     /// \ingroup Cyleria
     public partial class Migration
     {
-        private readonly DatabaseContext _context;
         public async Task<List<Binding>> parseBindingAsync(XElement component)
         {
             var transFormBinding = component

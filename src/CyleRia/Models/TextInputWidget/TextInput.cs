@@ -1,6 +1,4 @@
-using CyleRia.Models.HttpRequestWidget;
 using CyleRia.Models.Migration;
-using CyleRia.Models.BarcodeWidget;
 using System.ComponentModel.DataAnnotations;
 
 namespace CyleRia.Models.TextInputWidget

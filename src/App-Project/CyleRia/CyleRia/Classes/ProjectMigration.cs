@@ -4,7 +4,7 @@ using CyleRia.Models.Migration;
 
 namespace CyleRia.Classes
 {
-    public static class ProjectMigration
+    public static partial class ProjectMigration
     {
         private static void MigrateProperties(dynamic json)
         {

@@ -1,5 +1,4 @@
 using CyleRia.Models.Bindings;
-using CyleRia.Models.Lists;
 using CyleRia.Models.Migration;
 
 namespace CyleRia.Models.ContainerWidget

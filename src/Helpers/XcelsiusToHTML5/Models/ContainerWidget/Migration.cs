@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Xml.Linq;
 using CyleRia.Models.Bindings;
-using CyleRia.Models.Lists;
 using CyleRia.Models.Migration;
 
 namespace CyleRia.Models.ContainerWidget;

@@ -1,0 +1,60 @@
+using System.Security.Cryptography;
+using System.Text;
+using CyleRia.Models;
+
+namespace CyleRia.Classes
+{
+    public static class Shared
+    {
+        public static IConfiguration configuration;
+
+        public static ReturnMessage ReturnMessage(int status, string message)
+        {
+            return new ReturnMessage { status = status, message = message };
+        }
+
+        public static ReturnMessage2 ReturnMessage2(int status, string message, int? count)
+        {
+            return new ReturnMessage2 { status = status, message = message, count = count };
+        }
+
+        public static string generateTempFolder()
+        {
+            string tempFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "GalsaRia", "Squirrel", Guid.NewGuid() + ".tmp");
+            Directory.CreateDirectory(tempFolder);
+            return tempFolder;
+        }
+
+        public static string getCloudURL()
+        {
+            return configuration["CloudURL"];
+        }
+
+        public static string getDRAVEZACloudURL()
+        {
+            return configuration["DRAVEZACloudURL"];
+        }
+
+        private static Aes CreateAes(string key)
+        {
+            Aes aes = Aes.Create();
+            aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(key));
+            return aes;
+        }
+
+        // AES with a key made from the string; the random IV stands before the cipher text.
+        public static Task<string> EncryptAsync(string text, string key)
+        {
+            using Aes aes = CreateAes(key);
+            byte[] cipher = aes.EncryptCbc(Encoding.UTF8.GetBytes(text), aes.IV);
+            return Task.FromResult(Convert.ToBase64String(aes.IV.Concat(cipher).ToArray()));
+        }
+
+        public static string Decrypt(string text, string key)
+        {
+            using Aes aes = CreateAes(key);
+            byte[] data = Convert.FromBase64String(text);
+            return Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(16), data.AsSpan(0, 16)));
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace CyleRia.Models
+{
+    public class LicenseMatrix
+    {
+    }
+}
