@@ -80,6 +80,127 @@ namespace CyleRia.Classes
 
         }
 
+        private static int ProcessBackwardsCompatibilityWidgets(List<backwardsComponentItem> backwardsWidgets, List<backwardsCompatibilityTabsetItem> backwardsTabsets, int CounterID, ComponentItem widget, GlobalPosition currentPositions)
+        {
+            dynamic properties = widget.properties;
+            if (properties is JObject)
+            {
+                MigratePieChart2Properties(widget);
+                switch (widget.type)
+                {
+                    case WidgetTypes.Button:
+                    case WidgetTypes.PushButton:
+                        if (properties.dataInsertion is JObject) ButtonDataInsertionToArray(widget);
+                        break;
+                    case WidgetTypes.DropDown:
+                        if (HasProperty(properties, "title.position") && (bool?)iterateObj(properties, "title.enabled") == true)
+                            QueueLegacyLabel(backwardsWidgets, widget, ProcessLegacyDropdownLabel(properties));
+                        break;
+                    case WidgetTypes.Slider:
+                        if (HasProperty(properties, "endVals") && (bool?)iterateObj(properties, "endVals.enabled") == true)
+                            QueueLegacyLabel(backwardsWidgets, widget, ProcessLegacySliderEndValue(properties));
+                        break;
+                    case WidgetTypes.Spinner:
+                        if (HasProperty(properties, "label.placement") && (bool?)iterateObj(properties, "label.enabled") == true)
+                            QueueLegacyLabel(backwardsWidgets, widget, ProcessLegacySpinnerLabel(properties));
+                        break;
+                }
+                if (properties.border is JObject) newWidgetBorderWidth(properties.border);
+                if (properties.background is JObject && properties.background.megaPadding == null) newWidgetPadding(properties.background, 10);
+                MigrateValidationStatus(widget);
+
+                if ((bool?)iterateObj(properties, "migratedTabset") == true)
+                {
+                    properties.migratedTabset = false;
+                    backwardsTabsets.Add(new backwardsCompatibilityTabsetItem
+                    {
+                        origUUID = widget.uuid,
+                        TabSetIncremental = CounterID,
+                        component = TabsetMenu(widget, CounterID)
+                    });
+                    CounterID++;
+                }
+            }
+            if (widget is ContainerItem container && container.widgets is Component children)
+            {
+                foreach (ComponentItem child in children.items)
+                {
+                    CounterID = ProcessBackwardsCompatibilityWidgets(backwardsWidgets, backwardsTabsets, CounterID, child, currentPositions);
+                }
+            }
+            return CounterID;
+        }
+
+        // The label that an old widget drew itself becomes a Label widget placed after it.
+        private static void QueueLegacyLabel(List<backwardsComponentItem> backwardsWidgets, ComponentItem widget, Models.LabelWidget.Label label)
+        {
+            backwardsWidgets.Add(new backwardsComponentItem
+            {
+                origUUID = widget.uuid,
+                component = new ComponentItem
+                {
+                    parentUUID = widget.parentUUID,
+                    uuid = Guid.NewGuid().ToString(),
+                    type = WidgetTypes.Label,
+                    name = widget.name + " Label",
+                    objectBrowser = new ObjectBrowser(),
+                    properties = JObject.FromObject(label)
+                }
+            });
+        }
+
+        // The tab bar of a migrated Xcelsius tab set: it inserts the chosen tab's position into the cell its pages' visibility is bound to.
+        private static ComponentItem TabsetMenu(ComponentItem container, int tabSetIncremental)
+        {
+            var menu = new Models.LabelBasedMenuWidget.LabelBasedMenu { orientation = "horizontal" };
+            menu.labels.text = container.properties.tabSetLabels?.ToObject<List<string>>() ?? new List<string>();
+            menu.size.width = (int?)container.properties.tabSetLabelWidth ?? 0;
+            menu.size.height = 30;
+            var binding = new CyleRia.Models.Bindings.Binding { property = "dataInsertion.0.destination", uuid = Guid.NewGuid().ToString() };
+            binding.range.alpha = $"Tab546162536574!$A${tabSetIncremental}";
+            var item = new ComponentItem
+            {
+                parentUUID = container.uuid,
+                uuid = Guid.NewGuid().ToString(),
+                type = WidgetTypes.LabelBasedMenu,
+                name = container.name + " Tabs",
+                objectBrowser = new ObjectBrowser(),
+                properties = JObject.FromObject(menu)
+            };
+            item.bindings.Add(binding);
+            return item;
+        }
+
+        private static void MigrateValidationStatus(ComponentItem item)
+        {
+            // validationStatus { type, status, value, ignoreCase } becomes a list of conditions
+            if (HasProperty(item.properties, "validationStatus"))
+            {
+                CompoundGenericPropertyChanges(item, "validationStatus");
+            }
+        }
+
+        private static void ProcessBackwardsCompatibilityConnections(dynamic connection)
+        {
+            MigrateValidationStatus(connection);
+        }
+
+        private static void ProcessBackwardsCompatibilityNonUIWidgets(dynamic item)
+        {
+            MigrateValidationStatus(item);
+        }
+
+        private static void UpdateConnectionsCollection(dynamic json, List<ComponentItem> connections)
+        {
+            JArray _connections = (JArray)json.SelectToken("connections.items");
+            _connections.RemoveAll();
+
+            foreach (ComponentItem obj in connections)
+            {
+                _connections.Add(JToken.FromObject(obj));
+            }
+        }
+
         private static void UpdateFunctionCollection(dynamic json, List<ComponentItem> nonUIWidgets)
         {
 

@@ -25,6 +25,17 @@ namespace CyleRia.Classes
             return tempFolder;
         }
 
+        // The number of widgets a container holds, those of its nested containers included.
+        public static int TotalWidgetCount(ContainerItem container)
+        {
+            int count = 0;
+            foreach (ContainerItem item in container.widgets.items.ToObject<List<ContainerItem>>())
+            {
+                count += 1 + (item.widgets == null ? 0 : TotalWidgetCount(item));
+            }
+            return count;
+        }
+
         public static string getCloudURL()
         {
             return configuration["CloudURL"];

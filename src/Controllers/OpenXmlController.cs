@@ -14,7 +14,7 @@ namespace CyleRia.Controllers
 {
     [Route("api/[controller]")]
     [ApiController]
-    public class OpenXmlController : Controller
+    public class OpenXmlController : SquirrelController
     {
         // --------------------------------------------------------------------------------------------------
         [HttpPost("import/path")]

@@ -14,7 +14,7 @@ namespace CyleRia.Controllers
 {
     [Route("api/[controller]")]
     [ApiController]
-    public class DRAVATOController : Controller
+    public class DRAVATOController : SquirrelController
     {
         private readonly string pw = "ZIP_PASSWORD_PLACEHOLDER";
 
@@ -229,7 +229,7 @@ namespace CyleRia.Controllers
             {
                 hasLocalImages++;
             }
-            if (widget.widgets != null && widget.widgets.items != null && widget.widgets.items.count > 0)
+            if (widget.widgets != null && widget.widgets.items != null && widget.widgets.items.Count > 0)
             {
                 foreach (var subWidget in widget.widgets.items)
                 {
@@ -521,7 +521,7 @@ namespace CyleRia.Controllers
                 string text2 = Shared.Decrypt(auth.auth, "SERIAL_DECRYPT_KEY_PLACEHOLDER");
                 authData = JsonConvert.DeserializeObject<AuthResponse>(text2);
             }
-            return authData.serial;
+            return authData.serial ?? "";
         }
 
         [HttpGet("autosave/crashed")]
