@@ -722,7 +722,7 @@ namespace CyleRia.Controllers
                 FontScheme = new FontScheme() { Val = FontSchemeValues.Minor }
             });
 
-            fonts.Count = (UInt32Value)fonts.ChildElements.Count;
+            fonts.Count = (UInt32Value)(uint)fonts.ChildElements.Count;
             stylesPart.Stylesheet.Fonts = fonts;
 
             // Fills
@@ -744,7 +744,7 @@ namespace CyleRia.Controllers
                 }
             });
 
-            fills.Count = (UInt32Value)fills.ChildElements.Count;
+            fills.Count = (UInt32Value)(uint)fills.ChildElements.Count;
             stylesPart.Stylesheet.Fills = fills;
 
             // borders
@@ -838,7 +838,7 @@ namespace CyleRia.Controllers
                         if (numberingFormat.formatCode != null) xnumberingFormat.FormatCode = (StringValue)numberingFormat.formatCode;
                         numberingFormats.Append(xnumberingFormat);
                     }
-                    numberingFormats.Count = (UInt32Value)numberingFormats.ChildElements.Count;
+                    numberingFormats.Count = (UInt32Value)(uint)numberingFormats.ChildElements.Count;
                     stylesPart.Stylesheet.NumberingFormats = numberingFormats;
                 }
 
@@ -892,7 +892,7 @@ namespace CyleRia.Controllers
 
                         fonts.Append(xfont);
                     }
-                    fonts.Count = (UInt32Value)fonts.ChildElements.Count;
+                    fonts.Count = (UInt32Value)(uint)fonts.ChildElements.Count;
                     stylesPart.Stylesheet.Fonts = fonts;
                 }
                 // Fills
@@ -926,7 +926,7 @@ namespace CyleRia.Controllers
                         xfill.Append(xpatternFill);
                         fills.Append(xfill);
                     }
-                    fills.Count = (UInt32Value)fills.ChildElements.Count;
+                    fills.Count = (UInt32Value)(uint)fills.ChildElements.Count;
                     stylesPart.Stylesheet.Fills = fills;
                 }
                 // borders
@@ -995,7 +995,7 @@ namespace CyleRia.Controllers
                         }
                         borders.Append(xborder);
                     }
-                    borders.Count = (UInt32Value)borders.ChildElements.Count;
+                    borders.Count = (UInt32Value)(uint)borders.ChildElements.Count;
                     stylesPart.Stylesheet.Borders = borders;
                 }
 
@@ -1039,7 +1039,7 @@ namespace CyleRia.Controllers
                         }
                         cellXfs.Append(cellFormat);
                     }
-                    cellXfs.Count = (UInt32Value)cellXfs.ChildElements.Count;
+                    cellXfs.Count = (UInt32Value)(uint)cellXfs.ChildElements.Count;
                     stylesPart.Stylesheet.CellFormats = cellXfs;
                 }
 
