@@ -6,6 +6,45 @@ namespace CyleRia.Models.Migration
     {
         public XYBackground background { get; set; } = new XYBackground();
 
+        // Position, size, visibility and titles of a chart, read as the other widget Migrations read them.
+        public static void parseChartProperties(Cartesian chart, XYTitle title, XYTitle subTitle, XElement component, int? parentX, int? parentY)
+        {
+            var properties = component.Element("properties").Elements("property");
+            dynamic width = Helper.parseXMLElement(properties, "int", "width");
+            if (width != null) chart.size.width = width;
+            dynamic height = Helper.parseXMLElement(properties, "int", "height");
+            if (height != null) chart.size.height = height;
+            dynamic x = Helper.parseXMLElement(properties, "int", "x");
+            if (x != null) chart.position.x = x + parentX;
+            dynamic y = Helper.parseXMLElement(properties, "int", "y");
+            if (y != null) chart.position.y = y + parentY;
+            dynamic displayKey = Helper.parseXMLElement(properties, "string", "displayKey");
+            if (displayKey != null) chart.dynamicVisibility.value = displayKey;
+            dynamic titleText = Helper.parseXMLElement(properties, "string", "title");
+            if (titleText != null) title.text = titleText;
+            dynamic subTitleText = Helper.parseXMLElement(properties, "string", "subtitle");
+            if (subTitleText != null) subTitle.text = subTitleText;
+            dynamic showTitles = Helper.parseXMLElement(properties, "int", "showTitles");
+            if (showTitles != null) title.enabled = subTitle.enabled = showTitles == 1;
+        }
+
+        // Each series' alert colours, the chart's own or else the default palette, and a category per data number format.
+        public static void parseAlertsAndCategories(List<XYLineSeries> series, XYCategoryAxis xAxis, List<XElement> alertColors, Func<int, string[]> defaultColors, List<XElement> dataNumberFormats)
+        {
+            foreach (var item in series)
+            {
+                string[] colors = alertColors != null && alertColors.Count > 0 ? alertColors.Select(color => Helper.decimalToColor(color.Value)).ToArray() : defaultColors(item.alert.range.Length);
+                for (int i = 0; i < colors.Length && i < item.alert.range.Length; i++)
+                {
+                    item.alert.range[i].rangeColor.color[0].color = colors[i];
+                }
+            }
+            for (int i = 1; dataNumberFormats != null && i <= dataNumberFormats.Count; i++)
+            {
+                xAxis.data.Add(new[] { i.ToString() });
+            }
+        }
+
         public static int ChartArrayPosition(XElement binding)
         {
             //structure bindings.array.property(id==properties).array.property(id==value).value

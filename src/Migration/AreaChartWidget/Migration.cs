@@ -6,6 +6,13 @@ using CyleRia.Models.Migration;
 namespace CyleRia.Models.AreaChartWidget;
 
 public partial class Migration{
+    public object parseComponentProperties(XElement component, int? parentX = 0, int? parentY = 0){
+        var chart = new AreaChart();
+        Cartesian.parseChartProperties(chart, chart.title, chart.subTitle, component, parentX, parentY);
+        chart.series = parseSeries(component);
+        return chart;
+    }
+
     public async Task<List<Binding>> parseBindingAsync(XElement component){
 
         var bindings = component.Elements("bindings");

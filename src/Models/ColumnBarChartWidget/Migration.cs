@@ -12,6 +12,21 @@ namespace CyleRia.Models.ColumnBarChartWidget;
 
 public partial class Migration
 {
+    public object parseComponentProperties(XElement component, int? parentX = 0, int? parentY = 0)
+    {
+        string className = component.Attribute("className").Value;
+        var chart = new ColumnBarChart { stacked = className.Contains("Stacked"), orientation = IsBar(className) ? "horizontal" : "vertical" };
+        Cartesian.parseChartProperties(chart, chart.title, chart.subTitle, component, parentX, parentY);
+        chart.series = parseSeries(component);
+        if (chart.series.Count == 0)
+        {
+            AddDummySeries(chart, "Series 1", "#344B6D");
+        }
+        var properties = component.Element("properties").Elements("property");
+        Cartesian.parseAlertsAndCategories(chart.series, chart.xAxis, parseAlertColors(properties, "alertColors"), CalculateDefaultColors, parseDataNumberFormats(properties));
+        return chart;
+    }
+
 
 
     private static void AddDummySeries(ColumnBarChart propertyList, string seriesName, string color)

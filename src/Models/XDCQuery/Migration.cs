@@ -177,6 +177,7 @@ namespace CyleRia.Models.XDCQuery
                 foreach (XElement t in tmp)
                 {
                     Binding tmpObj = Helper.InitialBindingProperties(t);
+                    tmpObj.type = t.Element("name").Value;
                     int index = 0;
                     if (returnArray.Any(item => item.type == tmpObj.type && item.range.alpha == tmpObj.range.alpha))
                     {

@@ -9,6 +9,7 @@ using CyleRia.Models;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Http.Headers;
+using System.Xml.Linq;
 
 namespace CyleRia.Controllers
 {
@@ -202,6 +203,33 @@ namespace CyleRia.Controllers
             catch (Exception e)
             {
                 return HandleException(984, e, true);
+            }
+        }
+
+        [HttpPost("open/xlf")]
+        public async Task<ActionResult> OpenXcelsius()
+        {
+            try
+            {
+                string xlfPath;
+                using (StreamReader reader = new StreamReader((Request.Body)))
+                {
+                    var formValues = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(await reader.ReadToEndAsync());
+                    xlfPath = formValues["path"];
+                }
+                string tempFolder = Shared.generateTempFolder();
+                new FastZip().ExtractZip(xlfPath, tempFolder, null);
+                XElement root = XElement.Load(Path.Combine(tempFolder, "document.xml"));
+                Directory.Delete(tempFolder, true);
+
+                ProjectState project = ProjectState.getMetaData(root);
+                project.properties.colorScheme = ColorScheme.getFromXMl(root);
+                project.widgets = (Component)new Models.GroupWidget.Migration(_context).parseChildComponents(root, 0, 0);
+                return Json(Shared.ReturnMessage(200, JsonConvert.SerializeObject(project)));
+            }
+            catch (Exception ex)
+            {
+                return HandleException(989, ex, true);
             }
         }
 

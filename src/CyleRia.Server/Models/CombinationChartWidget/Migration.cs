@@ -10,6 +10,14 @@ namespace CyleRia.Models.CombinationChartWidget;
 
 public partial class Migration
 {
+	public object parseComponentProperties(XElement component, int? parentX = 0, int? parentY = 0)
+	{
+		var chart = new CombinationChart();
+		Cartesian.parseChartProperties(chart, chart.title, chart.subTitle, component, parentX, parentY);
+		chart.series = parseSeries(component, chart);
+		return chart;
+	}
+
 
 	public async Task<List<Binding>> parseBindingAsync(XElement component)
 	{

@@ -12,6 +12,16 @@ namespace CyleRia.Models.LineChartWidget
 
     public partial class Migration
     {
+        public object parseComponentProperties(XElement component, int? parentX = 0, int? parentY = 0)
+        {
+            var chart = new LineChart();
+            Cartesian.parseChartProperties(chart, chart.title, chart.subTitle, component, parentX, parentY);
+            chart.series = parseSeries(component);
+            var properties = component.Element("properties").Elements("property");
+            Cartesian.parseAlertsAndCategories(chart.series, chart.xAxis, parseAlertColors(properties, "alertColors"), CalculateDefaultColors, parseDataNumberFormats(properties));
+            return chart;
+        }
+
         private string[] CalculateDefaultColors(int count)
         {
             List<string> returnValue = new List<string>();

@@ -128,7 +128,7 @@ namespace CyleRia.Models.GridWidget
             scoreCard.enableRowSelection = false;
             scoreCard.allowColumnSorting = false;
 
-            dynamic columnEditing = Helper.parseXMLElement(properties, "enabled", "bool");
+            dynamic columnEditing = Helper.parseXMLElement(properties, "bool", "enabled");
             scoreCard.tableEditing.enabled = columnEditing != null ? (bool)columnEditing : true;
 
             for (int i = 0; i < scoreCard.series.Count; i++)

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using CyleRia.Models.Migration;
+
+namespace CyleRia.Models.CombinationChartWidget
+{
+    public class CombinationChart : Cartesian
+    {
+        public bool ignoreEndBlanks { get; set; }
+        public XYTitle title { get; set; } = new XYTitle();
+        public XYTitle subTitle { get; set; } = new XYTitle();
+        public XYCategoryAxis xAxis { get; set; } = new XYCategoryAxis();
+        public List<XYLineSeries> series { get; set; } = new List<XYLineSeries>();
+        public XYValueAxis yAxis { get; set; } = new XYValueAxis { title = new XYTitle { text = "Y-Axis Title" }, enabled = true };
+        public XYValueAxis yAxis2 { get; set; } = new XYValueAxis { title = new XYTitle { text = "Y-Axis2 Title" }, enabled = false };
+        public XYCursor cursor { get; set; } = new XYCursor();
+        public XYLegend legend { get; set; } = new XYLegend();
+        public XYGridLines gridLines { get; set; } = new XYGridLines();
+        public RangeSlider rangeSlider { get; set; } = new RangeSlider();
+    }
+}
