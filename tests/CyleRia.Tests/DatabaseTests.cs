@@ -1,3 +1,4 @@
+using CyleRia.Classes;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -22,10 +23,17 @@ public class DatabaseTests : IClassFixture<ServerFactory>
     }
 
     [Fact]
-    public async Task ResthookSampleWithoutLicenceIsRefused()
+    public async Task LicenceGatedJobsRefuseWithoutALicence()
     {
-        var answer = await server.PostForm("/api/Resthook/sample", ("data", "[1]"), ("guid", "g"), ("name", "n"));
-        Assert.Equal(835, (int)answer["status"]);
-        Assert.Equal("no_serial", (string)answer["message"]);
+        string opened = Shared.generateTempFolder();
+        File.WriteAllText(Path.Combine(opened, "project.store"), "{\"properties\":{},\"widgets\":{\"items\":[]},\"connections\":{\"items\":[]},\"nonUIWidgets\":{\"items\":[]}}");
+        var answers = new[]
+        {
+            await server.PostForm("/api/DRAVATO/asset/path", ("filename", "a.png"), ("assetLocation", opened)),
+            await server.PostForm("/api/DRAVATO/convertimages", ("assetLocation", "file://" + opened), ("projectStore", "{}")),
+            await server.PostForm("/api/DRAVATO/open/project", ("path", Path.GetFileName(opened)), ("modifyLocalImages", "true")),
+            await server.PostForm("/api/Resthook/sample", ("data", "[1]"), ("guid", "g"), ("name", "n")),
+        };
+        Assert.All(answers, answer => Assert.Equal((835, "no_serial"), ((int)answer["status"], (string)answer["message"])));
     }
 }
