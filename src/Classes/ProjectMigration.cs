@@ -192,13 +192,7 @@ namespace CyleRia.Classes
 
         private static void UpdateConnectionsCollection(dynamic json, List<ComponentItem> connections)
         {
-            JArray _connections = (JArray)json.SelectToken("connections.items");
-            _connections.RemoveAll();
-
-            foreach (ComponentItem obj in connections)
-            {
-                _connections.Add(JToken.FromObject(obj));
-            }
+            ((JArray)json.SelectToken("connections.items")).ReplaceAll(connections.Select(connection => JToken.FromObject(connection)));
         }
 
         private static void UpdateFunctionCollection(dynamic json, List<ComponentItem> nonUIWidgets)
