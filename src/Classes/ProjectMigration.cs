@@ -137,16 +137,21 @@ namespace CyleRia.Classes
             backwardsWidgets.Add(new backwardsComponentItem
             {
                 origUUID = widget.uuid,
-                component = new ComponentItem
-                {
-                    parentUUID = widget.parentUUID,
-                    uuid = Guid.NewGuid().ToString(),
-                    type = WidgetTypes.Label,
-                    name = widget.name + " Label",
-                    objectBrowser = new ObjectBrowser(),
-                    properties = JObject.FromObject(label)
-                }
+                component = NewComponent(widget.parentUUID, WidgetTypes.Label, widget.name + " Label", label)
             });
+        }
+
+        private static ComponentItem NewComponent(string parentUUID, string type, string name, object properties)
+        {
+            return new ComponentItem
+            {
+                parentUUID = parentUUID,
+                uuid = Guid.NewGuid().ToString(),
+                type = type,
+                name = name,
+                objectBrowser = new ObjectBrowser(),
+                properties = JObject.FromObject(properties)
+            };
         }
 
         // The tab bar of a migrated Xcelsius tab set: it inserts the chosen tab's position into the cell its pages' visibility is bound to.
@@ -158,15 +163,7 @@ namespace CyleRia.Classes
             menu.size.height = 30;
             var binding = new CyleRia.Models.Bindings.Binding { property = "dataInsertion.0.destination", uuid = Guid.NewGuid().ToString() };
             binding.range.alpha = $"Tab546162536574!$A${tabSetIncremental}";
-            var item = new ComponentItem
-            {
-                parentUUID = container.uuid,
-                uuid = Guid.NewGuid().ToString(),
-                type = WidgetTypes.LabelBasedMenu,
-                name = container.name + " Tabs",
-                objectBrowser = new ObjectBrowser(),
-                properties = JObject.FromObject(menu)
-            };
+            var item = NewComponent(container.uuid, WidgetTypes.LabelBasedMenu, container.name + " Tabs", menu);
             item.bindings.Add(binding);
             return item;
         }
