@@ -71,6 +71,12 @@ public class ProjectFileTests : IClassFixture<ServerFactory>
         var widgets = (JArray)project["widgets"]["items"];
         JToken Widget(string uuid) => widgets.First(w => (string)w["uuid"] == uuid);
 
+        // a project saved before `properties` existed gets its root values moved into them
+        Assert.Equal((1024, 768), ((int)project["properties"]["size"]["width"], (int)project["properties"]["size"]["height"]));
+        Assert.Equal("Dark", (string)project["properties"]["colorScheme"]["theme"]);
+        Assert.Equal("Verdana", (string)project["properties"]["font"]);
+        Assert.Null(project["width"]);
+
         // labels the old widgets drew themselves now stand after them, and the old ones are switched off
         Assert.Equal(new[] { "pie", "button", "dropdown", "Label", "slider", "Label", "tabs" }, widgets.Select(w => (string)w["uuid"] is "pie" or "button" or "dropdown" or "slider" or "tabs" ? (string)w["uuid"] : ((string)w["type"]).Split('.').Last()));
         Assert.Equal("Pick", (string)widgets[3]["properties"]["text"]);

@@ -237,7 +237,7 @@ namespace CyleRia.Controllers
         {
             dynamic jsonObj = JsonConvert.DeserializeObject(input);
             int hasLocalImages = 0;
-            if (jsonObj.properties.backgroundImage.imageSourceFrom == "file")
+            if (jsonObj.properties != null && jsonObj.properties.backgroundImage.imageSourceFrom == "file")
             {
                 hasLocalImages++;
             }
