@@ -11,7 +11,7 @@ namespace CyleRia.Classes
     public class ssOpenXmlWorkbook
     {
         public ssOpenXmlWorkbookView workbookView { get; set; }
-        public List<ssOpenXmlDefinedName> definedNames { get; set; }
+        public List<ssOpenXmlDefinedName> definedNames { get; set; } = new List<ssOpenXmlDefinedName>();
         public List<ssOpenXmlWorkbookSheet> worksheets { get; set; }
     }
 
@@ -145,7 +145,7 @@ namespace CyleRia.Classes
         public ssOpenXmlSheetDimension sheetDimension { get; set; }
         public ssOpenXmlSheetView sheetView { get; set; }
         public ssOpenXmlSheetFormatProperties sheetFormatPr { get; set; }
-        public List<ssOpenXmlColumn> columns { get; set; }
+        public List<ssOpenXmlColumn> columns { get; set; } = new List<ssOpenXmlColumn>();
         public List<string> mergeCells { get; set; }
         public ssOpenXmlSheetData sheetData { get; set; }
     }
