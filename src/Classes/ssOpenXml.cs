@@ -158,7 +158,8 @@ namespace CyleRia.Classes
     public class ssOpenXmlSheetView
     {
         public string topLeftCell { get; set; }
-        public ssOpenXmlSelection selection { get; set; }
+        [Newtonsoft.Json.JsonProperty(ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace)]
+        public ssOpenXmlSelection selection { get; set; } = new ssOpenXmlSelection { activeCell = "A1", sqRef = new List<string> { "A1" } };
     }
 
     public class ssOpenXmlSelection

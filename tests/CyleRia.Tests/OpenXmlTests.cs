@@ -56,6 +56,7 @@ public class OpenXmlTests : IClassFixture<ServerFactory>
         JObject before = JObject.Parse(json), after = JObject.Parse(await Import(Path.Combine(folder, "copy.xlsx")));
         Assert.True(JToken.DeepEquals(Sheet(before, 0)["sheetData"], Sheet(after, 0)["sheetData"]));
         Assert.True(JToken.DeepEquals(Sheet(before, 1)["sheetData"], Sheet(after, 1)["sheetData"]));
+        Assert.True(JToken.DeepEquals(Sheet(before, 1)["sheetView"]["selection"], Sheet(after, 1)["sheetView"]["selection"]));
         Assert.True(JToken.DeepEquals(before["sharedStringTablePart"], after["sharedStringTablePart"]));
         Assert.True(JToken.DeepEquals(before["workbook"]["definedNames"], after["workbook"]["definedNames"]));
         foreach (var part in new[] { "fonts", "borders", "cellXfs", "numFmts" })
