@@ -25,6 +25,18 @@ namespace CyleRia.Classes
             return tempFolder;
         }
 
+        // The full path of a path into the server's own folder (~/GalsaRia/Squirrel); a path out of it is refused.
+        public static string inSquirrelFolder(string path)
+        {
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "GalsaRia", "Squirrel");
+            string fullPath = Path.GetFullPath(Path.Combine(folder, path));
+            if (!fullPath.StartsWith(folder + Path.DirectorySeparatorChar))
+            {
+                throw new UnauthorizedAccessException(path + " is not in " + folder);
+            }
+            return fullPath;
+        }
+
         // The number of widgets a container holds, those of its nested containers included.
         public static int TotalWidgetCount(ContainerItem container)
         {

@@ -33,7 +33,7 @@ public class ProjectFileTests : IClassFixture<ServerFactory>
         Assert.EndsWith(".tmp", (string)byPath["message"]);
         Assert.True(File.Exists(Path.Combine((string)byPath["message"], "data.store")));
 
-        var upload = new MultipartFormDataContent { { new ByteArrayContent(File.ReadAllBytes(Path.Combine(folder, "copy.dravato"))), "file", "copy.dravato" } };
+        var upload = new MultipartFormDataContent { { new ByteArrayContent(File.ReadAllBytes(Path.Combine(folder, "copy.dravato"))), "file", "Documents/copy.dravato" } };
         var byUpload = JObject.Parse(await (await server.CreateClient().PostAsync("/api/DRAVATO/open/file", upload)).Content.ReadAsStringAsync());
         Assert.Equal(200, (int)byUpload["status"]);
         Assert.Equal(2, (int)byUpload["count"]);
@@ -74,6 +74,7 @@ public class ProjectFileTests : IClassFixture<ServerFactory>
         // a project saved before `properties` existed gets its root values moved into them
         Assert.Equal((1024, 768), ((int)project["properties"]["size"]["width"], (int)project["properties"]["size"]["height"]));
         Assert.Equal("Dark", (string)project["properties"]["colorScheme"]["theme"]);
+        Assert.Equal(90, (int)project["properties"]["colorScheme"]["background"]["rotation"]);
         Assert.Equal("Verdana", (string)project["properties"]["font"]);
         Assert.Null(project["width"]);
 
@@ -99,6 +100,7 @@ public class ProjectFileTests : IClassFixture<ServerFactory>
         Assert.All(pages.Skip(1), p => Assert.Equal("Tab546162536574!$A$1", (string)p["bindings"].Last()["range"]["alpha"]));
         var spinnerPage = (JArray)pages[1]["widgets"]["items"];
         Assert.Equal("Spin", (string)spinnerPage[1]["properties"]["text"]);
+        Assert.Equal(150 + 80 + 10, (int)spinnerPage[1]["properties"]["position"]["x"]);
 
         Assert.Equal("connector", (string)project["connections"]["items"].Single()["uuid"]);
         Assert.Equal("mover", (string)project["nonUIWidgets"]["items"].Single()["uuid"]);
@@ -134,6 +136,11 @@ public class ProjectFileTests : IClassFixture<ServerFactory>
         var uploaded = await server.PostForm("/api/DRAVATO/asset/upload", ("componentUUID", "img1"), ("path", image), ("temp", ""));
         string assetFolder = "/" + (string)uploaded["message"];
         Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(Path.Combine(assetFolder, "assets", "img1.png")));
+
+        // a new image for the same component replaces the old one
+        File.WriteAllBytes(image, new byte[] { 1, 2 });
+        Assert.Equal(200, (int)(await server.PostForm("/api/DRAVATO/asset/upload", ("componentUUID", "img1"), ("path", image), ("temp", assetFolder)))["status"]);
+        Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(Path.Combine(assetFolder, "assets", "img1.png")));
 
         Assert.Equal(200, (int)(await server.PostForm("/api/DRAVATO/asset/complete", ("temp", assetFolder)))["status"]);
         Assert.False(Directory.Exists(assetFolder));

@@ -42,6 +42,7 @@ namespace CyleRia.Controllers
                 request.AddParameter("guid", Request.Form["guid"].ToString());
                 request.AddParameter("name", Request.Form["name"].ToString());
                 IRestResponse response = client.Execute(request);
+                if (!response.IsSuccessful) throw new Exception(response.ErrorMessage);
                 Console.WriteLine(response.Content);
                 return Ok(response.Content);
             }

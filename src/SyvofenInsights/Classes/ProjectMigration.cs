@@ -39,7 +39,7 @@ namespace CyleRia.Classes
 
                     label.size.width = 100;
                     label.size.height = (int)properties.size.height.Value;
-                    label.position.x = (int)properties.position.x.Value + label.size.width + increment;
+                    label.position.x = (int)properties.position.x.Value + (int)properties.size.width.Value + increment;
                     label.position.y = (int)properties.position.y.Value;
                     label.font.align = "left";
                     label.font.verticalAlign = "middle";

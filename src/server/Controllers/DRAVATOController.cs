@@ -37,7 +37,7 @@ namespace CyleRia.Controllers
                 {
                     return HandleException(992, "Upload Failed: No file");
                 }
-                var filename = ContentDispositionHeaderValue.Parse(file.ContentDisposition).FileName.Trim('"');
+                var filename = Path.GetFileName(ContentDispositionHeaderValue.Parse(file.ContentDisposition).FileName.Trim('"'));
                 if (Path.GetExtension(filename).ToUpper() != ".DRAVATO")
                 {
                     return HandleException(991, "Upload Failed:  Not an DRAVATO file");
@@ -152,7 +152,7 @@ namespace CyleRia.Controllers
                 {
                     string text = await reader.ReadToEndAsync();
                     var formValues = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(text);
-                    fileLocation = Path.Combine(fileLocation, formValues["path"]);
+                    fileLocation = Shared.inSquirrelFolder(Path.Combine(fileLocation, formValues["path"]));
                     fileLocation = Path.Combine(fileLocation, "data.store");
                 }
                 string dataString = await System.IO.File.ReadAllTextAsync(fileLocation);
@@ -180,7 +180,7 @@ namespace CyleRia.Controllers
                     var formValues = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(text);
                     fileName = formValues["path"];
                     modifyLocalImages = formValues["modifyLocalImages"];
-                    fileLocation = Path.Combine(fileLocation, formValues["path"]);
+                    fileLocation = Shared.inSquirrelFolder(Path.Combine(fileLocation, formValues["path"]));
                 }
                 string assetsPath = Path.Combine(fileLocation, "assets");
                 fileLocation = Path.Combine(fileLocation, "project.store");
@@ -273,7 +273,7 @@ namespace CyleRia.Controllers
             if (jsonObj.properties.backgroundImage.imageSourceFrom == "file")
             {
                 string fileName = jsonObj.properties.backgroundImage.fileName;
-                string fullPath = Path.Combine(tempFolder, fileName);
+                string fullPath = Path.Combine(tempFolder, Path.GetFileName(fileName));
                 string uploadURL = Shared.getDRAVEZACloudURL() + "/api/Asset/image";
                 var client = new RestClient(uploadURL);
                 var request = new RestRequest(Method.PUT);
@@ -308,7 +308,7 @@ namespace CyleRia.Controllers
             if (widget.type == "com.galsaria.squirrel.image" && widget.properties.imageSourceFrom == "file")
             {
                 string fileName = widget.properties.fileName;
-                string fullPath = Path.Combine(tempFolder, fileName);
+                string fullPath = Path.Combine(tempFolder, Path.GetFileName(fileName));
                 string uploadURL = Shared.getDRAVEZACloudURL() + "/api/Asset/image";
                 var client = new RestClient(uploadURL);
                 var request = new RestRequest(Method.PUT);
@@ -350,6 +350,7 @@ namespace CyleRia.Controllers
                 {
                     return Json(Shared.ReturnMessage(991, "Not a valid DRAVATO file to close"));
                 }
+                tempFolder = Shared.inSquirrelFolder(tempFolder);
                 if (!Directory.Exists(Path.Combine(tempFolder, "assets")))
                 {
                     Directory.Delete(tempFolder, true);
@@ -415,16 +416,16 @@ namespace CyleRia.Controllers
         [HttpGet("download/{dravatoFile}")]
         public async Task<IActionResult> DownloadDRAVATO([FromRoute] string dravatoFile)
         {
-            string uploadUrl = Shared.getCloudURL() + "/api/file/template/" + dravatoFile;
+            string uploadUrl = Shared.getCloudURL() + "/api/file/template/" + Uri.EscapeDataString(dravatoFile);
             string downloadFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "GalsaRia", "Squirrel", "template");
             try
             {
                 Directory.CreateDirectory(downloadFolder);
                 using (WebClient client = new WebClient())
                 {
-                    client.DownloadFile(uploadUrl, Path.Combine(downloadFolder, dravatoFile + ".dravato"));
+                    client.DownloadFile(uploadUrl, Path.Combine(downloadFolder, Path.GetFileName(dravatoFile) + ".dravato"));
                 }
-                return Json(Shared.ReturnMessage(200, Path.Combine(downloadFolder, dravatoFile + ".dravato")));
+                return Json(Shared.ReturnMessage(200, Path.Combine(downloadFolder, Path.GetFileName(dravatoFile) + ".dravato")));
             }
             catch (Exception e)
             {
@@ -445,7 +446,7 @@ namespace CyleRia.Controllers
                 string name = formValues["name"];
                 string version = formValues["dravatoVersion"];
                 string tempPath = formValues["temp"];
-                string dravatoFile = guid + ".auto";
+                string dravatoFile = Path.GetFileName(guid + ".auto");
                 string listOfImages = formValues["images"];
 
                 //Save the prefs about the tmp file.
@@ -498,7 +499,7 @@ namespace CyleRia.Controllers
                 _context.Prefs.Remove(autoSaveDBEntry);
                 await _context.SaveChangesAsync();
 
-                string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "GalsaRia", "Squirrel", "autosave", guid + ".auto");
+                string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "GalsaRia", "Squirrel", "autosave", Path.GetFileName(guid + ".auto"));
                 if (System.IO.File.Exists(file))
                 {
                     System.IO.File.Delete(file);
@@ -577,7 +578,7 @@ namespace CyleRia.Controllers
             foreach (var item in listOfCrashes)
             {
                 string guid = item.key.Remove(0, 4);
-                string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "GalsaRia", "Squirrel", "autosave", guid + ".auto");
+                string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "GalsaRia", "Squirrel", "autosave", Path.GetFileName(guid + ".auto"));
                 if (System.IO.File.Exists(file))
                 {
                     System.IO.File.Delete(file);
@@ -601,7 +602,7 @@ namespace CyleRia.Controllers
                 {
                     string text = await reader.ReadToEndAsync();
                     var formValues = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(text);
-                    fileToCopy = Path.Combine(autosaveFolderPath,formValues["guid"] + ".auto");
+                    fileToCopy = Path.Combine(autosaveFolderPath, Path.GetFileName(formValues["guid"] + ".auto"));
                 }
                 if (fileToCopy.Length <= 0)
                 {
@@ -671,7 +672,7 @@ namespace CyleRia.Controllers
                     Directory.CreateDirectory(Path.Combine(tempFolder, "assets"));
                 } else
                 {
-                    tempFolder = executableLocation;
+                    tempFolder = Shared.inSquirrelFolder(executableLocation);
                 }
                 
                 if (fileToCopy.Length <= 0)
@@ -683,8 +684,8 @@ namespace CyleRia.Controllers
                     string file_extension = Path.GetExtension(fileToCopy);
                     try
                     {
-                        string destFile = Path.Combine(tempFolder, "assets", componentUUID + file_extension);
-                        System.IO.File.Copy(fileToCopy, destFile);
+                        string destFile = Path.Combine(tempFolder, "assets", Path.GetFileName(componentUUID + file_extension));
+                        System.IO.File.Copy(fileToCopy, destFile, true);
                         if (tempFolder.StartsWith("/"))
                         {
                             tempFolder = tempFolder.Substring(1);
@@ -720,7 +721,7 @@ namespace CyleRia.Controllers
                 {
                     return Json(Shared.ReturnMessage(991, "Not a valid Asset folder to close"));
                 }
-                Directory.Delete(tempFolder, true);
+                Directory.Delete(Shared.inSquirrelFolder(tempFolder), true);
                 return Json(Shared.ReturnMessage(200, "Done"));
             }
             catch (Exception e)
@@ -743,7 +744,7 @@ namespace CyleRia.Controllers
                     filename = formValues["filename"];
                     assetLocation = formValues["assetLocation"];
                 }
-                string pathToFile = Path.Combine(assetLocation, "assets", filename);
+                string pathToFile = Path.Combine(Shared.inSquirrelFolder(assetLocation), "assets", Path.GetFileName(filename));
 
                 var APIKey = await GetAPIKeyAsync();
                 if (APIKey.status != 200)
@@ -808,7 +809,7 @@ namespace CyleRia.Controllers
                 if (tempPath != "")
                 {
                     Directory.CreateDirectory(Path.Combine(tempFolder, "assets"));
-                    DirectoryCopy(tempPath, tempFolder, true, arrayOfImages);
+                    DirectoryCopy(Shared.inSquirrelFolder(tempPath), tempFolder, true, arrayOfImages);
                 }
 
                 string zipFile = Path.Combine(dravatoTempFolder, dravatoFile);
@@ -918,7 +919,7 @@ namespace CyleRia.Controllers
                     assetLocation = NormalizePath(assetLocation);
                     projectStore = formValues["projectStore"];
                 }
-                assetLocation = Path.Combine(assetLocation, "assets");
+                assetLocation = Path.Combine(Shared.inSquirrelFolder(assetLocation), "assets");
                 projectStore = ModifyLibraryAssets(projectStore, assetLocation, weirdAlSedAnAPIJoke);
                 return Json(Shared.ReturnMessage(200, projectStore));
             }

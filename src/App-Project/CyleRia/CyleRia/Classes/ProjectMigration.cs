@@ -45,7 +45,7 @@ namespace CyleRia.Classes
                     json.properties.colorScheme.background.color.Add(backgroundColor);
                 }
 
-                int rotation = (int)json.SelectToken("colorScheme.background.rotation");
+                int rotation = (int?)json.SelectToken("colorScheme.background.rotation") ?? colorToken.background.rotation;
                 json.properties.colorScheme.background.rotation = rotation;
 
                 // Copy size values
