@@ -10,7 +10,7 @@ namespace CyleRia.Classes
 
     public class ssOpenXmlWorkbook
     {
-        public ssOpenXmlWorkbookView workbookView { get; set; }
+        public ssOpenXmlWorkbookView workbookView { get; set; } = new ssOpenXmlWorkbookView();
         public List<ssOpenXmlDefinedName> definedNames { get; set; } = new List<ssOpenXmlDefinedName>();
         public List<ssOpenXmlWorkbookSheet> worksheets { get; set; }
     }
@@ -142,9 +142,9 @@ namespace CyleRia.Classes
 
     public class ssOpenXmlWorksheet
     {
-        public ssOpenXmlSheetDimension sheetDimension { get; set; }
-        public ssOpenXmlSheetView sheetView { get; set; }
-        public ssOpenXmlSheetFormatProperties sheetFormatPr { get; set; }
+        public ssOpenXmlSheetDimension sheetDimension { get; set; } = new ssOpenXmlSheetDimension { reference = "A1" };
+        public ssOpenXmlSheetView sheetView { get; set; } = new ssOpenXmlSheetView();
+        public ssOpenXmlSheetFormatProperties sheetFormatPr { get; set; } = new ssOpenXmlSheetFormatProperties { defaultRowHeight = 15 };
         public List<ssOpenXmlColumn> columns { get; set; } = new List<ssOpenXmlColumn>();
         public List<string> mergeCells { get; set; }
         public ssOpenXmlSheetData sheetData { get; set; }

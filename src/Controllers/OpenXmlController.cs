@@ -89,7 +89,7 @@ namespace CyleRia.Controllers
                     }
                     // open styles
                     var stylesPart = document.WorkbookPart.GetPartsOfType<WorkbookStylesPart>().FirstOrDefault();
-                    var stylesheet = stylesPart.Stylesheet;
+                    var stylesheet = stylesPart?.Stylesheet;
                     if (stylesheet != null)
                     {
                         if (stylesheet.NumberingFormats != null)
@@ -208,7 +208,7 @@ namespace CyleRia.Controllers
 
                                 var sheetViews = worksheet.GetFirstChild<SheetViews>();
 
-                                var sheetView = sheetViews.GetFirstChild<SheetView>();
+                                var sheetView = sheetViews?.GetFirstChild<SheetView>();
                                 if (sheetView != null)
                                 {
                                     var xsheetView = ExtractSheetView(sheetView);
@@ -251,7 +251,7 @@ namespace CyleRia.Controllers
                                     foreach (Row row in sheetData.OfType<Row>())
                                     {
                                         var xrow = ExtractRow(row, sharedFormulas);
-                                        xworksheet.sheetData.rows.Add(Convert.ToInt32(row.RowIndex.Value), xrow);
+                                        xworksheet.sheetData.rows.Add(row.RowIndex != null ? Convert.ToInt32(row.RowIndex.Value) : xworksheet.sheetData.rows.Keys.DefaultIfEmpty(0).Max() + 1, xrow);
                                     }
                                 }
                             }
@@ -575,7 +575,7 @@ namespace CyleRia.Controllers
             foreach (Cell cell in row.OfType<Cell>())
             {
                 var xcell = ExtractCell(cell, sharedFormulas);
-                int colIndex = cell.CellReference != null ? GetColumnIndex(cell.CellReference.Value) : 0;
+                int colIndex = cell.CellReference != null ? GetColumnIndex(cell.CellReference.Value) : xrow.cells.Keys.DefaultIfEmpty(0).Max() + 1;
                 xrow.cells.Add(colIndex, xcell);
             }
             return xrow;
@@ -907,7 +907,7 @@ namespace CyleRia.Controllers
 
                         if (fill.type != null)
                         {
-                            xpatternFill.PatternType = PatternValues.Solid;
+                            xpatternFill.PatternType = Enum.TryParse(fill.type, out PatternValues patternType) ? patternType : PatternValues.Solid;
                         }
                         if (fill.fgColor != null)
                         {
@@ -1116,7 +1116,7 @@ namespace CyleRia.Controllers
                             UInt32 columnIndex = Convert.ToUInt32(sourceCell.Key);
                             var sourceCellData = sourceCell.Value;
 
-                            var cell = new Cell() { CellReference = "A1" };
+                            var cell = new Cell() { CellReference = GetReferenceFromIndex((int)rowIndex, (int)columnIndex) };
                             if (sourceCellData.r != null) cell.CellReference = sourceCellData.r;
                             if (sourceCellData.v != null) cell.CellValue = new CellValue(sourceCellData.v);
                             if (sourceCellData.t != null)

@@ -59,10 +59,24 @@ public class OpenXmlTests : IClassFixture<ServerFactory>
         Assert.True(JToken.DeepEquals(Sheet(before, 1)["sheetView"]["selection"], Sheet(after, 1)["sheetView"]["selection"]));
         Assert.True(JToken.DeepEquals(before["sharedStringTablePart"], after["sharedStringTablePart"]));
         Assert.True(JToken.DeepEquals(before["workbook"]["definedNames"], after["workbook"]["definedNames"]));
-        foreach (var part in new[] { "fonts", "borders", "cellXfs", "numFmts" })
+        foreach (var part in new[] { "fonts", "fills", "borders", "cellXfs", "numFmts" })
         {
             Assert.True(JToken.DeepEquals(before["workbookStylesPart"]["stylesheet"][part], after["workbookStylesPart"]["stylesheet"][part]), part);
         }
+    }
+
+    [Fact]
+    public async Task WorkbookWithoutItsOptionalPartsImportsAndExports()
+    {
+        // plain.xlsx has no styles, book view, sheet view, dimension or format properties, and its row and cells no references
+        var cells = Sheet(JObject.Parse(await Import(Path.GetFullPath("Data/plain.xlsx"))), 0)["sheetData"]["rows"]["1"]["cells"];
+        Assert.Equal(("1", "2"), ((string)cells["1"]["v"], (string)cells["2"]["v"]));
+
+        string folder = Directory.CreateTempSubdirectory("export").FullName;
+        var answer = await server.PostForm("/api/OpenXml/export/excel", ("data", await Import(Path.GetFullPath("Data/plain.xlsx"))), ("fileName", "plain"), ("filePath", folder));
+        Assert.Equal(200, (int)answer["status"]);
+        cells = Sheet(JObject.Parse(await Import(Path.Combine(folder, "plain.xlsx"))), 0)["sheetData"]["rows"]["1"]["cells"];
+        Assert.Equal(("A1", "1", "B1", "2"), ((string)cells["1"]["r"], (string)cells["1"]["v"], (string)cells["2"]["r"], (string)cells["2"]["v"]));
     }
 
     [Fact]
