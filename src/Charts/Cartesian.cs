@@ -53,7 +53,7 @@ namespace CyleRia.Models.Migration
                         .Element("endpoint")?
                         .Element("chain")?
                         .Elements("array")?
-                        .First().Element("property")?
+                        .FirstOrDefault()?.Element("property")?
                         .Element("object")?
                         .Elements("property")
                         .FirstOrDefault(el => el.Attribute("id")?.Value == "properties")?

@@ -245,6 +245,7 @@ namespace CyleRia.Models
         color.color = CyleRia.Models.Migration.Helper.decimalToColor(colorArray[1].Value);
 
         scheme.background.color.Add(color);
+        scheme.background.type = "gradient";
 
         if(scheme.background.color[0].color == scheme.background.color[1].color)
         {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO.Compression;
 using System.Xml.Linq;
 using CyleRia.Models;
@@ -40,6 +41,7 @@ public class XcelsiusTests : IClassFixture<ServerFactory>
         Assert.Equal("Arial", (string)project["properties"]["font"]);
         Assert.Equal("Aspect", (string)project["properties"]["colorScheme"]["theme"]);
         Assert.Equal(new[] { "#FFFFFF", "#0000FF" }, project["properties"]["colorScheme"]["background"]["color"].Select(c => (string)c["color"]));
+        Assert.Equal("gradient", (string)project["properties"]["colorScheme"]["background"]["type"]);
 
         var label = Widget(project, "label1");
         Assert.Equal(("Label", "label1 name", "Hello", 10, 20), (Type(project, "label1"), (string)label["name"], (string)label["properties"]["text"], (int)label["properties"]["position"]["x"], (int)label["properties"]["position"]["y"]));
@@ -72,6 +74,7 @@ public class XcelsiusTests : IClassFixture<ServerFactory>
         var project = await Convert();
         var pie = Widget(project, "pie1")["properties"];
         Assert.Equal(("PieChart2", "Pie", true), (Type(project, "pie1"), (string)pie["title"]["text"], (bool)pie["title"]["enabled"]));
+        Assert.Equal((0m, 12m), ((decimal)pie["legend"]["xOffset"], (decimal)pie["legend"]["yOffset"]));
 
         var column = Widget(project, "column1")["properties"];
         Assert.Equal(("ColumnBarChart", "Columns", "vertical"), (Type(project, "column1"), (string)column["title"]["text"], (string)column["orientation"]));
@@ -81,9 +84,16 @@ public class XcelsiusTests : IClassFixture<ServerFactory>
 
         Assert.Equal(("LineChart", "line"), (Type(project, "line1"), (string)Widget(project, "line1")["properties"]["series"][0]["type"]));
         Assert.Equal(("AreaChart", "area"), (Type(project, "area1"), (string)Widget(project, "area1")["properties"]["series"][0]["type"]));
+        Assert.Equal(new[] { 2, 5, 3, 6 }, new[] { "line1", "area1" }.SelectMany(uuid => Widget(project, uuid)["properties"]["series"].Select(s => (int)s["lineWidth"])));
         var combination = Widget(project, "combo1")["properties"];
         Assert.Equal(("CombinationChart", "Combo"), (Type(project, "combo1"), (string)combination["title"]["text"]));
         Assert.Equal(new[] { "column", "line" }, combination["series"].Select(s => (string)s["type"]));
+        Assert.Equal(4, combination["xAxis"]["data"].Count());
+        // the second series' alert handler has no alertEnable or alertLevels: off, with the default levels
+        Assert.Equal((false, 70f), ((bool)combination["series"][1]["alert"]["enabled"], (float)combination["series"][1]["alert"]["range"].Last()["from"]));
+        Assert.Equal(new[] { "title.text", "series.1.marker.fillColor", "series.1.alert.range.2.rangeColor.color.0.color" }, Widget(project, "combo1")["bindings"].Select(b => (string)b["property"]));
+        // charts with series names alone
+        Assert.All(new[] { "line2", "area2", "column2", "combo2" }, uuid => Assert.Equal("yAxis", (string)Widget(project, uuid)["properties"]["series"].Single()["axis"]));
         Assert.Equal(1000, (int)Widget(project, "area1")["properties"]["position"]["y"]);
     }
 
@@ -113,7 +123,10 @@ public class XcelsiusTests : IClassFixture<ServerFactory>
         Assert.Equal(("XMLConnector", "http://localhost/data.xml"), (Type(project, "xml1"), (string)Widget(project, "xml1")["properties"]["url"]));
         var query = Widget(project, "query1");
         Assert.Equal(("xdc-query", "http://localhost", "sales.xdc"), (Type(project, "query1"), (string)query["properties"]["url"], (string)query["properties"]["xdc"]["name"]));
-        Assert.Equal("refresh.cell", (string)query["bindings"].Single()["property"]);
+        Assert.Equal(new[] { "refresh.cell", "xdc.cache.queries.0.value", "xdc.cache.queries.1.value" }, query["bindings"].Select(b => (string)b["property"]));
+        Assert.Equal(new[] { "range.2.data", "range.1.data" }, Widget(project, "xml1")["bindings"].Select(b => (string)b["property"]));
+        // connectors with a server alone
+        Assert.Equal(("xdc-query", "", "xdc-cache", ""), (Type(project, "query2"), (string)Widget(project, "query2")["properties"]["xdc"]["name"], Type(project, "cache1"), (string)Widget(project, "cache1")["properties"]["xdc"]["name"]));
         Assert.Equal(("CSVConnector", "http://localhost/data.csv"), (Type(project, "csv1"), (string)Widget(project, "csv1")["properties"]["url"]));
 
         Assert.Equal("Nothing", Type(project, "odd1"));
@@ -121,6 +134,25 @@ public class XcelsiusTests : IClassFixture<ServerFactory>
 
         using var scope = server.Services.CreateScope();
         Assert.Contains(scope.ServiceProvider.GetRequiredService<DatabaseContext>().MissedBindings, m => m.ComponentName == "CyleRia.Models.LabelWidget" && m.PropertyName == "mysteryProperty");
+    }
+
+    [Fact]
+    public async Task NumbersReadTheSameUnderACommaDecimalCulture()
+    {
+        // the request runs under the test's culture, as the server runs under the machine's
+        server.Server.PreserveExecutionContext = true;
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var project = await Convert();
+            Assert.Equal(new[] { "title.text", "series.1.marker.fillColor", "series.1.alert.range.2.rangeColor.color.0.color" }, Widget(project, "combo1")["bindings"].Select(b => (string)b["property"]));
+            Assert.Equal(new[] { "range.2.data", "range.1.data" }, Widget(project, "xml1")["bindings"].Select(b => (string)b["property"]));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -137,9 +169,10 @@ public class XcelsiusTests : IClassFixture<ServerFactory>
     public void HelperReadsNumbersBooleansAndColours()
     {
         var properties = Properties("<property><name>x</name><value>12.7000000000</value></property><property><name>on</name><value><true/></value></property>"
-            + "<property><name>flag</name><value><number>0</number></value></property><property><name>tint</name><value>65280</value></property><property><name>odd</name><value>wide</value></property>");
+            + "<property><name>below</name><value>-5.0000000000</value></property><property><name>flag</name><value><number>0</number></value></property><property><name>tint</name><value>65280</value></property><property><name>odd</name><value>wide</value></property>");
         Assert.Equal(12, Helper.parseXMLElement(properties, "int", "x"));
         Assert.Equal(12.7m, Helper.parseXMLElement(properties, "decimal", "x"));
+        Assert.Equal(-5, Helper.parseXMLElement(properties, "int", "below"));
         Assert.Equal(0, Helper.parseXMLElement(properties, "int", "odd"));
         Assert.True(Helper.parseXMLElement(properties, "bool", "on"));
         Assert.False(Helper.parseXMLElement(properties, "bool", "flag"));
@@ -154,6 +187,8 @@ public class XcelsiusTests : IClassFixture<ServerFactory>
     {
         var solid = (Fill)Helper.parseXMLFillArray(Properties("<property><name>solidIndex</name><value>0.0000000000</value></property>"), new Fill("#FFFFFF", true));
         Assert.False(solid.enabled);
+        var noColours = (Fill)Helper.parseXMLFillArray(Properties("<property><name>fillType</name><value>solid</value></property>"), new Fill());
+        Assert.Equal(("solid", true), (noColours.type, noColours.enabled));
         var gradient = (Fill)Helper.parseXMLFillArray(Properties("<property><name>fillType</name><value>radial</value></property><property><name>colors</name><value><array><property id=\"0\"><number>255</number></property><property id=\"1\"><number>16777215</number></property></array></value></property><property><name>gradientRotation</name><value>10</value></property>"), new Fill());
         Assert.Equal(("radial", true, 100), (gradient.type, gradient.enabled, gradient.rotation));
         Assert.Equal(new[] { "#0000FF", "#FFFFFF" }, gradient.color.Select(c => c.color));
@@ -166,6 +201,11 @@ public class XcelsiusTests : IClassFixture<ServerFactory>
         var parsed = Helper.InitialBindingProperties(binding);
         Assert.Equal(("e1", "Sheet1!$A$1:$A$4"), (parsed.uuid, parsed.range.alpha));
         Assert.Equal(8, Helper.RangePosition(binding));
+        // a chain without an array, without a properties child, or without a value child has no position
+        foreach (var chain in new[] { "", "<array><property><object/></property></array>", "<array><property><object><property id=\"properties\"><array><property><object/></property></array></property></object></property></array>" })
+        {
+            Assert.Equal(-1, Helper.RangePosition(XElement.Parse("<property><value><binding><endpoint id=\"e3\" displayname=\"Sheet1!$A$1\"><chain>" + chain + "</chain></endpoint></binding></value></property>")));
+        }
         Assert.Null(Helper.InitialBindingProperties(XElement.Parse("<property><value><binding><endpoint id=\"e2\" displayname=\"\"/></binding></value></property>")).uuid);
     }
 }

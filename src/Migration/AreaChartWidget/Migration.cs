@@ -173,7 +173,7 @@ public partial class Migration{
                 // Start point
                 XYLineSeries tmpObj = new XYLineSeries{
                     name = seriesNames[i].Value,
-                    axis = (axisBySeries[i].Value == "1.0000000000" ? "yAxis2" : "yAxis"),
+                    axis = (i < axisBySeries?.Length && axisBySeries[i].Value == "1.0000000000" ? "yAxis2" : "yAxis"),
                     type = "area"
                 };
 
@@ -239,7 +239,7 @@ public partial class Migration{
                 }
 
                 if(lineWeights != null){
-                    tmpObj.lineWidth = (int)decimal.Parse(lineWeights[0].Value, new System.Globalization.CultureInfo("en-US"));
+                    tmpObj.lineWidth = (int)decimal.Parse(lineWeights[i].Value, new System.Globalization.CultureInfo("en-US"));
                 }
                 returnArray.Add(tmpObj);
             }

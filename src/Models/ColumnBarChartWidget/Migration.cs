@@ -328,7 +328,7 @@ public partial class Migration
                 var tmpSeriesObj = new XYLineSeries
                 {
                     name = seriesNames[i].Value,
-                    axis = seriesAxis[i].Value == "1.0000000000" ? "yAxis2" : "yAxis",
+                    axis = i < seriesAxis?.Length && seriesAxis[i].Value == "1.0000000000" ? "yAxis2" : "yAxis",
                     type = "column"
                 };
 

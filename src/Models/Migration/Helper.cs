@@ -26,7 +26,7 @@ namespace CyleRia.Models.Migration
             if (value != null)
             {
                 var culture = CultureInfo.CreateSpecificCulture("en-US");
-                var style = NumberStyles.AllowDecimalPoint;
+                var style = NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign;
                 if (type == "decimal") return System.Decimal.Parse(value, culture);
                 if (type == "int")
                 {
@@ -152,7 +152,7 @@ namespace CyleRia.Models.Migration
 
                 fill.color = colors;
 
-                if (type == "solid")
+                if (type == "solid" && fill.color.Count > 0)
                 {
                     // Remove the default first solid object from the array
                     fill.color.Remove(fill.color[0]);
@@ -243,11 +243,11 @@ namespace CyleRia.Models.Migration
                 .Element("endpoint")?
                 .Element("chain")?
                 .Elements("array")?
-                .Last()?
+                .LastOrDefault()?
                 .Element("property")?
                 .Element("object")?
                 .Elements("property")?
-                .FirstOrDefault(el => el.Attribute("id")?.Value == "properties")
+                .FirstOrDefault(el => el.Attribute("id")?.Value == "properties")?
                 .Element("array")?
                 .Element("property")?
                 .Element("object")?
@@ -269,7 +269,7 @@ namespace CyleRia.Models.Migration
 						  </property>
 						</array>
                 */
-                .FirstOrDefault(el => el.Attribute("id")?.Value == "value")
+                .FirstOrDefault(el => el.Attribute("id")?.Value == "value")?
                 .Value;
 
             if (!string.IsNullOrEmpty(rangePosition))

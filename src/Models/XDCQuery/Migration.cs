@@ -78,14 +78,14 @@ namespace CyleRia.Models.XDCQuery
             {
                 model.auth.token = "";
             }
-            model.xdc.path = path.ToString().TrimStart('\\');
+            model.xdc.path = ((string)path ?? "").TrimStart('\\');
 
             // Split the path into an array
-            string[] strArr = path.ToString().Split('\\');
+            string[] strArr = ((string)path ?? "").Split('\\');
             model.xdc.name = strArr[strArr.Length - 1];
             model.xdc.id = "-1";
 
-            XElement[] queries = properties.Where(el => el.Element("name").Value == "mappedRanges").FirstOrDefault().Element("value").Element("array").Elements("property").ToArray();
+            XElement[] queries = properties.Where(el => el.Element("name").Value == "mappedRanges").Elements("value").Elements("array").Elements("property").ToArray();
 
             if (queries != null)
             {
@@ -113,7 +113,7 @@ namespace CyleRia.Models.XDCQuery
             }
 
             // Get the parameter values and apply to the queries
-            XElement[] componentBindings = component.Element("bindings").Elements("property").Where(x => x.Element("name").Value == "myItemPropertiesIn").Elements("value").Elements("binding").Elements("endpoint").ToArray();
+            XElement[] componentBindings = component.Elements("bindings").Elements("property").Where(x => x.Element("name").Value == "myItemPropertiesIn").Elements("value").Elements("binding").Elements("endpoint").ToArray();
 
             XElement[]? itemPropertyRepeaters = componentBindings.Elements("chain").Elements("array").Elements("property").Elements("number").ToArray();
             for (int i = 0; i < queries.Count(); i++)
@@ -174,11 +174,11 @@ namespace CyleRia.Models.XDCQuery
             {
                 IEnumerable<XElement> tmp = components.Elements("property");
                 List<Binding> returnArray = new List<Binding>();
+                int index = 0;
                 foreach (XElement t in tmp)
                 {
                     Binding tmpObj = Helper.InitialBindingProperties(t);
                     tmpObj.type = t.Element("name").Value;
-                    int index = 0;
                     if (returnArray.Any(item => item.type == tmpObj.type && item.range.alpha == tmpObj.range.alpha))
                     {
                         tmpObj.property = "skip";
@@ -192,7 +192,7 @@ namespace CyleRia.Models.XDCQuery
                                 tmpObj.property = "refresh.cell";
                                 break;
                             case "resultItems":
-                                tmpObj.property = "xdc.cache.queries." + index + ".value";
+                                tmpObj.property = "xdc.cache.queries." + index++ + ".value";
                                 break;
                         }
                     }

@@ -78,7 +78,7 @@ namespace CyleRia.Models.XDCCacheConnector
                 }
             }
 
-            returnObj.xdc.path = xdcPath.TrimStart('\\');
+            returnObj.xdc.path = ((string)xdcPath ?? "").TrimStart('\\');
             var splitArr = returnObj.xdc.path.Split('\\');
             // settting default values for XDC
             returnObj.xdc.name = splitArr[splitArr.Length - 1];

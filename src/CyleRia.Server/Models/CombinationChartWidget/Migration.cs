@@ -233,7 +233,7 @@ public partial class Migration
 			.Select(e => e.Value).FirstOrDefault();
 		if (!string.IsNullOrEmpty(value))
 		{
-			return decimal.ToInt32(Convert.ToDecimal(value));
+			return decimal.ToInt32(Convert.ToDecimal(value, new CultureInfo("en-US")));
 		}
 
 		return -1;
@@ -241,7 +241,7 @@ public partial class Migration
 
     private static string GetChartType(int arrayPosition, XElement[] seriesTypes)
     {
-	    return (int) Convert.ToDecimal(seriesTypes[arrayPosition].Value) == 0 ? "column" : "line";
+	    return (int) Convert.ToDecimal(seriesTypes[arrayPosition].Value, new CultureInfo("en-US")) == 0 ? "column" : "line";
     }
 
     //YXLine Series
@@ -276,8 +276,8 @@ public partial class Migration
 				//Series Alert
 				IEnumerable<XElement> alertHandlers = parseAlertHandlers(xmlElement, i);
 				XElement[]? alertLevels = parseAlertXML(alertHandlers, "alertLevels", "number");
-				bool alertEnable = !parseAlertXML(alertHandlers, "alertEnable", "bool")[0].ToString().Equals("<false />");
-				bool autoColors = !parseAlertXML(alertHandlers, "useAutoColors", "bool")[0].ToString().Equals("<false />");
+				bool alertEnable = !(parseAlertXML(alertHandlers, "alertEnable", "bool")?[0].ToString().Equals("<false />") ?? true);
+				bool autoColors = !(parseAlertXML(alertHandlers, "useAutoColors", "bool")?[0].ToString().Equals("<false />") ?? true);
 
 				var propertyObj = new XYLineSeries();
 				propertyObj.name = seriesNames[i].Value;
@@ -290,7 +290,7 @@ public partial class Migration
 				propertyObj.type = seriesTypes[i].Value == "1.0000000000" ? "line" : "column";
 
 				//Marker Shape
-				int markSymbol = (int) decimal.Parse(markSymbolTypes[i].Value, new CultureInfo("en-US"));
+				int markSymbol = i < markSymbolTypes?.Length ? (int) decimal.Parse(markSymbolTypes[i].Value, new CultureInfo("en-US")) : 0;
 				switch (markSymbol)
 				{
 					case 1:
@@ -445,7 +445,7 @@ public partial class Migration
 					numFormats = 4;
 				}
 
-                for (int ii = 1; ii < numFormats + 1; ii++)
+                for (int ii = propertList.xAxis.data.Count + 1; ii < numFormats + 1; ii++)
                 {
 	                propertList.xAxis.data.Add(new[] { ii.ToString() });
                 }
@@ -543,7 +543,7 @@ public partial class Migration
 			getVal = xmlElement.Where(x => x.Attribute("id")!.Value == name)
 				.Descendants();
 
-			if (getVal != null)
+			if (getVal.Any())
 			{
 				String str = getVal.ToArray()[0].ToString();
 				isTrue = str.Equals("<false />") || str.Equals("<true />");
@@ -554,7 +554,7 @@ public partial class Migration
 		if (!isTrue)
 		{
 			XElement[]? returnValArray = null;
-			if (getVal != null)
+			if (getVal.Any())
 			{
 				returnValArray = getVal.Elements("property")
 					.Elements("number")
@@ -630,6 +630,6 @@ public partial class Migration
 			.Elements("object")
 			.Elements("property");
 
-		return getVal;
+		return getVal ?? Enumerable.Empty<XElement>();
 	}
 }

@@ -220,11 +220,11 @@ namespace CyleRia.Models.LineChartWidget
                     var series = new XYLineSeries
                     {
                         name = seriesNames[i].Value,
-                        axis = axisBySeries[i].Value == "1.0000000000" ? "yAxis2" : "yAxis",
+                        axis = i < axisBySeries?.Length && axisBySeries[i].Value == "1.0000000000" ? "yAxis2" : "yAxis",
                         type = "line"
                     };
 
-                    int type = (int)decimal.Parse(markSymbolTypes[i].Value, new CultureInfo("en-US"));
+                    int type = i < markSymbolTypes?.Length ? (int)decimal.Parse(markSymbolTypes[i].Value, new CultureInfo("en-US")) : 0;
 
                     switch (type)
                     {
@@ -285,7 +285,7 @@ namespace CyleRia.Models.LineChartWidget
 
                     if (lineWeights != null)
                     {
-                        series.lineWidth = (int)decimal.Parse(lineWeights[0].Value, new CultureInfo("en-US"));
+                        series.lineWidth = (int)decimal.Parse(lineWeights[i].Value, new CultureInfo("en-US"));
                     }
 
 

@@ -158,7 +158,7 @@ public class Migration
                                 .Where(el => el.Attribute("id")?.Value == "value")
                                 .FirstOrDefault()
                                 .Value;
-                                var rid = decimal.ToInt32(Convert.ToDecimal(rangPath));
+                                var rid = decimal.ToInt32(Convert.ToDecimal(rangPath, System.Globalization.CultureInfo.InvariantCulture));
                                 tmpObj.property = "range." + rid + ".data";
                                 break;
                             case "xmlItems":
@@ -170,7 +170,7 @@ public class Migration
                                 .First()
                                 .Element("property")
                                 .Value;
-                                var rid2 = decimal.ToInt32(Convert.ToDecimal(rangID));
+                                var rid2 = decimal.ToInt32(Convert.ToDecimal(rangID, System.Globalization.CultureInfo.InvariantCulture));
                                 tmpObj.property = "range." + rid2 + ".data";
                                 break;
                             default:

@@ -105,7 +105,7 @@ namespace CyleRia.Models.PieChartWidget
                     dynamic legendYShift = Helper.parseXMLElement(properties, "decimal", "legendYShift");
                     if (legendYShift != null)
                     {
-                        newObj.legend.xOffset = (decimal)legendYShift;
+                        newObj.legend.yOffset = (decimal)legendYShift;
                     }
                 }
                 else if ((string)legendPosition == "right")
@@ -113,7 +113,7 @@ namespace CyleRia.Models.PieChartWidget
                     dynamic legendYShift = Helper.parseXMLElement(properties, "decimal", "legendYShift");
                     if (legendYShift != null)
                     {
-                        newObj.legend.xOffset = (decimal)legendYShift;
+                        newObj.legend.yOffset = (decimal)legendYShift;
                     }
                 }
             }
