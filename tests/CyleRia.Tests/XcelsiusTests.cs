@@ -54,6 +54,36 @@ public class XcelsiusTests : IClassFixture<ServerFactory>
         Assert.Equal(new[] { "One", "Two" }, Widget(project, "menu1")["properties"]["labels"]["text"].ToObject<string[]>());
         Assert.False((bool)Widget(project, "grid1")["properties"]["tableEditing"]["enabled"]);
         Assert.Equal(new[] { "Region", "Sales" }, Widget(project, "score1")["properties"]["columnHeaders"]["source"][0].ToObject<string[]>());
+
+        Assert.False((bool)Widget(project, "slider2")["properties"]["range"]);
+        var push = Widget(project, "push1")["properties"];
+        Assert.Equal(("#0000FF", "#00FF00", false), ((string)push["style"]["hoveredButton"]["fill"]["color"][0]["color"], (string)push["style"]["hoveredButton"]["text"][0]["color"], (bool)push["border"]["enabled"]));
+        Assert.Equal(7, (int)Widget(project, "menu1")["properties"]["gap"]);
+        Assert.Equal("#FFFFFF", (string)Widget(project, "radio1")["properties"]["marker"]["innerDefault"]["fill"]["color"][0]["color"]);
+    }
+
+    [Fact]
+    public async Task TablesConvertWithTheirColumnsAndAlerts()
+    {
+        var project = await Convert();
+        JToken Series(string uuid) => Widget(project, uuid)["properties"]["series"];
+        var score = Widget(project, "score1")["properties"];
+        Assert.Equal((JTokenType.Float, -12f), (score["tableData"][1][1].Type, (float)score["tableData"][1][1]));
+        Assert.Equal("#7D94B5", (string)score["tableStyling"]["gridLines"]["horizontal"]["border"]["color"][0]["color"]);
+
+        // five columns, one alert level group, two alert flags, one column of colours and a single alternating colour
+        Assert.Equal(new[] { true, true, false, false, false }, Series("score2").Select(s => (bool)s["alert"]["enabled"]));
+        Assert.Equal("#0000FF", (string)Series("score2")[0]["alert"]["range"][0]["rangeColor"]["color"][0]["color"]);
+        Assert.Equal(new[] { true, true, false }, Series("score2")[0]["alert"]["range"].Select(r => (bool)r["enabled"]));
+        Assert.False((bool)Widget(project, "score2")["properties"]["defaultRowStyling"]["alternateRowColour"]["enabled"]);
+        Assert.Empty(Series("score3"));
+
+        // a spreadsheet bound to data takes its columns from the number format, not the template
+        Assert.Equal(new[] { true, true, false }, Series("sheet1").Select(s => (bool)s["alert"]["enabled"]));
+        Assert.Equal("#0000FF", (string)Series("sheet1")[0]["alert"]["range"][0]["rangeColor"]["color"][0]["color"]);
+        Assert.Equal(new[] { true, true, true, false }, Series("sheet1")[0]["alert"]["range"].Select(r => (bool)r["enabled"]));
+        Assert.Empty(Series("sheet2"));
+        Assert.Equal(5, Series("grid2").Count());
     }
 
     [Fact]
@@ -66,6 +96,9 @@ public class XcelsiusTests : IClassFixture<ServerFactory>
         Assert.Equal(new[] { "#0000FF", "#00FF00" }, rectangle["fill"]["color"].Select(c => (string)c["color"]));
         Assert.Equal(("image", "Line"), (Type(project, "image1"), Type(project, "hline1")));
         Assert.Equal(200, (int)Widget(project, "hline1")["properties"]["size"]["width"]);
+        Assert.Equal(100, (int)Widget(project, "vline1")["properties"]["size"]["width"]);
+        var border = Widget(project, "label2")["properties"]["border"];
+        Assert.Equal(("all", true, "#0000FF"), ((string)border["edges"], (bool)border["enabled"], (string)border["color"][0]["color"]));
     }
 
     [Fact]

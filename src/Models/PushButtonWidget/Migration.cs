@@ -171,7 +171,7 @@ namespace CyleRia.Models.PushButtonWidget
 
                 if (showBorder != null)
                 {
-                    returnArray.border.enabled = true;
+                    returnArray.border.enabled = showBorder;
                 }
 
                 var borderRadiusValueParsed = Helper.parseXMLElement(styleNode, "int", "cornerRadius");
@@ -247,7 +247,7 @@ namespace CyleRia.Models.PushButtonWidget
                     returnArray.label.font.color[0].color = titleFontColor;
                 }
 
-                var titleOverColor = Helper.parseXMLStyle(styleNode, "color", "overStyleName.customColor") ?? Helper.parseXMLStyle(node, "color", "overColor");
+                var titleOverColor = Helper.parseXMLStyle(styleNode, "color", "textRollOverColor") ?? Helper.parseXMLStyle(node, "color", "titleOverColor");
 
                 if (titleOverColor != null)
                 {

@@ -155,7 +155,7 @@ namespace CyleRia.Models.ScoreCardWidget {
         public bool enabled { get; set; } = true;
         public Border border { get; set; } = new Border {
             color = [new Color("#000000") {
-                color = "#7D94B52",
+                color = "#7D94B5",
             }]
         };
     }

@@ -145,7 +145,7 @@ namespace CyleRia.Models.SliderWidget
                 }
 
                 var doubleSlider = Helper.parseXMLElement(properties, "bool", "doubleSlider");
-                if (doubleSlider != null)
+                if (doubleSlider != null && doubleSlider)
                 {
                     myWidget.range = true;
                     var value2 = Helper.parseXMLElement(properties, "int", "value2");

@@ -275,10 +275,11 @@ namespace CyleRia.Models.LabelWidget
                 }
                 else
                 {
+                    var first = counter == 0 ? borders[0] : borders.First(e => e.enabled);
                     component_properties.border.edges = "all";
-                    component_properties.border.enabled = borders[0].enabled;
-                    component_properties.border.color[0].color = borders[0].color;
-                    component_properties.border.thickness = borders[0].thickness;
+                    component_properties.border.enabled = first.enabled;
+                    component_properties.border.color[0].color = first.color;
+                    component_properties.border.thickness = first.thickness;
                 }
                 
                 var tmpFontFamily = Helper.parseXMLStyle(styles, "string", "fontFamily");

@@ -191,7 +191,7 @@ namespace CyleRia.Models.LabelBasedMenuWidget
 
                 var horizontalGap = Helper.parseXMLElement(styles, "int", "horizontalGap");
                 var verticalGap = Helper.parseXMLElement(styles, "int", "verticalGap");
-                var gap = horizontalGap == 0 ? verticalGap : horizontalGap;
+                var gap = horizontalGap == null || horizontalGap == 0 ? verticalGap : horizontalGap;
                 if (gap != null)
                 {
                     componentObj.gap = gap;

@@ -77,7 +77,7 @@ namespace CyleRia.Models.RadioButtonWidget
     public class StateMarkerBase
     {
 
-        public Fill fill { get; set; } = new Fill("#000000", true) { color = new List<Color>() { new Color("#000000") { color = "FFFFFF" } } };
+        public Fill fill { get; set; } = new Fill("#000000", true) { color = new List<Color>() { new Color("#000000") { color = "#FFFFFF" } } };
 
     }
 

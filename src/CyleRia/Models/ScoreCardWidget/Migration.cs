@@ -141,7 +141,7 @@ namespace CyleRia.Models.ScoreCardWidget
             {
                 for (int i = 0; i < propertyList.series.Count; i++)
                 {
-                    propertyList.series[i].alert.enabled = Convert.ToBoolean(alertsEnabled[i].Name.LocalName);
+                    propertyList.series[i].alert.enabled = i < alertsEnabled.Length && Convert.ToBoolean(alertsEnabled[i].Name.LocalName);
                 }
             }
             else
@@ -215,7 +215,7 @@ namespace CyleRia.Models.ScoreCardWidget
                         }
                         else
                         {
-                            SetDefaultColors(propertyList);
+                            SetDefaultColors(propertyList, i);
                         }
                     }
                 }
@@ -235,7 +235,7 @@ namespace CyleRia.Models.ScoreCardWidget
                     {
                         for (int j = 0; j < propertyList.series[i].alert.range.Count; j++)
                         {
-                            propertyList.series[i].alert.range[j].enabled = Convert.ToBoolean(colorVisible[i][j].Name.LocalName);
+                            propertyList.series[i].alert.range[j].enabled = j < colorVisible[i].Count && Convert.ToBoolean(colorVisible[i][j].Name.LocalName);
                         }
                     }
                     else
@@ -511,7 +511,7 @@ namespace CyleRia.Models.ScoreCardWidget
                 }
 
                 XElement[] alternateColors = parseSeriesXML(styleProperty, "alternatingItemColors", "number");
-                if (alternateColors != null)
+                if (alternateColors?.Length > 1)
                 {
                     propertyList.defaultRowStyling.alternateRowColour.enabled = true;
                     propertyList.defaultRowStyling.alternateRowColour.fill.color[0].color = Helper.decimalToColor(alternateColors[1].Value);
@@ -563,9 +563,10 @@ namespace CyleRia.Models.ScoreCardWidget
             return propertyList;
         }
 
-        private void SetDefaultColors(ScoreCard propertyList)
+        // The default alert colours of every series, or of the one series given.
+        private void SetDefaultColors(ScoreCard propertyList, int? series = null)
         {
-            for (var i = 0; i < propertyList.series.Count; i++)
+            for (var i = series ?? 0; i < (series + 1 ?? propertyList.series.Count); i++)
             {
                 var defaultBackgroundColors = CalculateDefaultColors(propertyList.series[i].alert.range.Count());
                 for (var j = 0; j < propertyList.series[i].alert.range.Count() - 1; j++)
@@ -632,7 +633,7 @@ namespace CyleRia.Models.ScoreCardWidget
                 .Elements("property")
                 .ToArray();
 
-            for (int i = 0; i < columnWidths.Length; i++)
+            for (int i = 0; i < columnWidths?.Length; i++)
             {
                 List<float> alertLevelGroup = null;
                 if ((alertLevel != null) && i < alertLevel.Length)
@@ -723,7 +724,7 @@ namespace CyleRia.Models.ScoreCardWidget
             for (var i = 0; i < colCount; i++)
             {
                 List<float> alertLevelGroup = null;
-                if (alertLevel != null)
+                if (alertLevel != null && i < alertLevel.Length)
                 {
                     alertLevelGroup = alertLevel[i].Elements("array")
                 .Descendants("number")
@@ -732,7 +733,7 @@ namespace CyleRia.Models.ScoreCardWidget
                 }
                 else
                 {
-                    alertLevelGroup = dummyData[i].Select(a => a).ToList();
+                    alertLevelGroup = dummyData[i % dummyData.Count].Select(a => a).ToList();
                 }
 
                 var highest = alertLevelGroup[alertLevelGroup.Count - 1] * 2;
@@ -899,7 +900,7 @@ namespace CyleRia.Models.ScoreCardWidget
                         break;
                     case "number":
                         float number;
-                        bool result = float.TryParse(tableElements[i].Value, System.Globalization.NumberStyles.AllowDecimalPoint, new System.Globalization.CultureInfo("en-US"), out number);
+                        bool result = float.TryParse(tableElements[i].Value, System.Globalization.NumberStyles.Float, new System.Globalization.CultureInfo("en-US"), out number);
 
                         if (result == true)
                         {

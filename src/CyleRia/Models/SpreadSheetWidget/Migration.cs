@@ -55,8 +55,8 @@ public class Migration
         if (componentEvents
                 .Elements("property")
                 .Elements("name")
-                .Where(ele => ele.Value != "data")
-                .Count() > 0)
+                .Where(ele => ele.Value == "data")
+                .Count() == 0)
         {
            
             // Create a Template when there is no data available 
@@ -82,7 +82,7 @@ public class Migration
         }
        
 
-        var columnWidths = new XElement[numberOfColumns.Value];
+        var columnWidths = new XElement[numberOfColumns ?? 0];
         for (var i = 0; i < columnWidths.Length; i++)
             columnWidths[i] = new XElement("number") { Value = gridWith };
 
@@ -100,7 +100,7 @@ public class Migration
         var alerts = parseSeriesXML(properties, "alertsEnabled", "bool");
         if (alerts != null)
             for (var i = 0; i < componentProperties.series.Count; i++)
-                componentProperties.series[i].alert.enabled = bool.Parse(alerts[i].Name.LocalName);
+                componentProperties.series[i].alert.enabled = i < alerts.Length && bool.Parse(alerts[i].Name.LocalName);
         else
             for (var i = 0; i < componentProperties.series.Count; i++)
                 componentProperties.series[i].alert.enabled = false;
@@ -133,7 +133,7 @@ public class Migration
                     }
                     else
                     {
-                        SetDefaultColors(componentProperties);
+                        SetDefaultColors(componentProperties, i);
                     }
                 }
         else
@@ -146,7 +146,7 @@ public class Migration
                 if (i < alertsVisible.Count)
                     for (var j = 0; j < componentProperties.series[i].alert.range.Count; j++)
                         componentProperties.series[i].alert.range[j].enabled =
-                            bool.Parse(alertsVisible[i][j].Name.LocalName);
+                            j < alertsVisible[i].Count && bool.Parse(alertsVisible[i][j].Name.LocalName);
                 else
                     for (var j = 0; j < componentProperties.series[i].alert.range.Count; j++)
                         componentProperties.series[i].alert.range[j].enabled = false;
@@ -256,9 +256,10 @@ public class Migration
         return result;
     }
 
-    private void SetDefaultColors(ScoreCard propertyList)
+    // The default alert colours of every series, or of the one series given.
+    private void SetDefaultColors(ScoreCard propertyList, int? series = null)
     {
-        for (var i = 0; i < propertyList.series.Count; i++)
+        for (var i = series ?? 0; i < (series + 1 ?? propertyList.series.Count); i++)
         {
             var calcuatedColors =
                 CalculateDefaultColors(propertyList.series[i].alert.range.Count());
@@ -312,7 +313,7 @@ public class Migration
 
         int? numberColumns = null;
 
-        if (result != null) numberColumns = parseXMLRow(result[0]).Count;
+        if (result != null && result.Length > 0) numberColumns = parseXMLRow(result[0]).Count;
 
         return numberColumns;
     }

@@ -394,7 +394,7 @@ namespace CyleRia.Models.GridWidget
                                               .Elements("property")
                                               .ToArray();
             int? numberOfRows = null;
-            if (DataGroup != null)
+            if (DataGroup != null && DataGroup.Length > 0)
             {
                 numberOfRows = parseXMLRow(DataGroup[0]).Count;
             }

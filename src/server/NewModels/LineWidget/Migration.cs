@@ -67,7 +67,7 @@ namespace CyleRia.Models.LineWidget
                     obj.rotation = 0;
                     break;
                 case "xcelsius.display.shapes.VerticalLineComponent":
-                    obj.size.height = 100;
+                    obj.size.width = 100;
                     dynamic heightProp = Helper.parseXMLElement(properties, "int", "height");
                     if (heightProp != null)
                     {
