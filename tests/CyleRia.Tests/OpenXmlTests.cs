@@ -69,11 +69,12 @@ public class OpenXmlTests : IClassFixture<ServerFactory>
     public async Task WorkbookWithoutItsOptionalPartsImportsAndExports()
     {
         // plain.xlsx has no styles, book view, sheet view, dimension or format properties, and its row and cells no references
-        var cells = Sheet(JObject.Parse(await Import(Path.GetFullPath("Data/plain.xlsx"))), 0)["sheetData"]["rows"]["1"]["cells"];
+        string json = await Import(Path.GetFullPath("Data/plain.xlsx"));
+        var cells = Sheet(JObject.Parse(json), 0)["sheetData"]["rows"]["1"]["cells"];
         Assert.Equal(("1", "2"), ((string)cells["1"]["v"], (string)cells["2"]["v"]));
 
         string folder = Directory.CreateTempSubdirectory("export").FullName;
-        var answer = await server.PostForm("/api/OpenXml/export/excel", ("data", await Import(Path.GetFullPath("Data/plain.xlsx"))), ("fileName", "plain"), ("filePath", folder));
+        var answer = await server.PostForm("/api/OpenXml/export/excel", ("data", json), ("fileName", "plain"), ("filePath", folder));
         Assert.Equal(200, (int)answer["status"]);
         cells = Sheet(JObject.Parse(await Import(Path.Combine(folder, "plain.xlsx"))), 0)["sheetData"]["rows"]["1"]["cells"];
         Assert.Equal(("A1", "1", "B1", "2"), ((string)cells["1"]["r"], (string)cells["1"]["v"], (string)cells["2"]["r"], (string)cells["2"]["v"]));
