@@ -27,7 +27,7 @@ namespace CyleRia.Controllers
                 {
                     var _data = await reader.ReadToEndAsync();
                     var _queryParams = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(_data);
-                    excelPath = (string)_queryParams["excelPath"];
+                    excelPath = _queryParams["excelPath"];
                 }
                 var fileName = Path.GetFileName(excelPath);
                 var tempFolder = Shared.generateTempFolder();
@@ -157,17 +157,17 @@ namespace CyleRia.Controllers
                         }
                     }
 
-                    WorkbookPart? workbookPart2 = document.WorkbookPart;
+                    WorkbookPart? documentWorkbookPart = document.WorkbookPart;
 
-                    var workbook = workbookPart2.Workbook.GetFirstChild<BookViews>();
-                    var workbookView = workbook?.GetFirstChild<WorkbookView>();
+                    var bookViews = documentWorkbookPart.Workbook.GetFirstChild<BookViews>();
+                    var workbookView = bookViews?.GetFirstChild<WorkbookView>();
                     if (workbookView != null)
                     {
                         workbookPart.workbook.workbookView = new ssOpenXmlWorkbookView();
                         if (workbookPart.workbook.workbookView.activeTab == null) workbookPart.workbook.workbookView.activeTab = workbookView.ActiveTab?.Value;
                     }
 
-                    var definedNames = workbookPart2.Workbook.DefinedNames;
+                    var definedNames = documentWorkbookPart.Workbook.DefinedNames;
                     if (definedNames != null)
                     {
                         workbookPart.workbook.definedNames = new List<ssOpenXmlDefinedName>();
@@ -179,7 +179,7 @@ namespace CyleRia.Controllers
                         }
                     }
 
-                    var sheets = workbookPart2.Workbook.GetFirstChild<Sheets>();
+                    var sheets = documentWorkbookPart.Workbook.GetFirstChild<Sheets>();
                     if (sheets != null)
                     {
                         workbookPart.workbook.worksheets = new List<ssOpenXmlWorkbookSheet>();
@@ -191,7 +191,7 @@ namespace CyleRia.Controllers
                             xsheet.sheetId = sheet.SheetId;
                             if (xsheet.state == null) xsheet.state = sheet.State?.Value.ToString();
                             workbookPart.workbook.worksheets.Add(xsheet);
-                            var worksheetPart = (WorksheetPart)workbookPart2.GetPartById(sheet.Id);
+                            var worksheetPart = (WorksheetPart)documentWorkbookPart.GetPartById(sheet.Id);
                             var worksheet = worksheetPart.Worksheet;
                             if (worksheet != null)
                             {
@@ -433,35 +433,31 @@ namespace CyleRia.Controllers
             var xborder = new ssOpenXmlBorder();
             if (border.TopBorder != null)
             {
-                var xborderStyle0 = new ssOpenXmlBorderStyle();
-                var xborderStyle = xborderStyle0;
+                var xborderStyle = new ssOpenXmlBorderStyle();
                 if (xborderStyle.style == null) xborderStyle.style = border.TopBorder.Style?.Value.ToString();
                 if (border.TopBorder.Color != null) xborderStyle.color = ExtractColor(border.TopBorder.Color);
-                xborder.top = xborderStyle0;
+                xborder.top = xborderStyle;
             }
             if (border.BottomBorder != null)
             {
-                var xborderStyle0 = new ssOpenXmlBorderStyle();
-                var xborderStyle = xborderStyle0;
+                var xborderStyle = new ssOpenXmlBorderStyle();
                 if (xborderStyle.style == null) xborderStyle.style = border.BottomBorder.Style?.Value.ToString();
                 if (border.BottomBorder.Color != null) xborderStyle.color = ExtractColor(border.BottomBorder.Color);
-                xborder.bottom = xborderStyle0;
+                xborder.bottom = xborderStyle;
             }
             if (border.LeftBorder != null)
             {
-                var xborderStyle0 = new ssOpenXmlBorderStyle();
-                var xborderStyle = xborderStyle0;
+                var xborderStyle = new ssOpenXmlBorderStyle();
                 if (xborderStyle.style == null) xborderStyle.style = border.LeftBorder.Style?.Value.ToString();
                 if (border.LeftBorder.Color != null) xborderStyle.color = ExtractColor(border.LeftBorder.Color);
-                xborder.left = xborderStyle0;
+                xborder.left = xborderStyle;
             }
             if (border.RightBorder != null)
             {
-                var xborderStyle0 = new ssOpenXmlBorderStyle();
-                var xborderStyle = xborderStyle0;
+                var xborderStyle = new ssOpenXmlBorderStyle();
                 if (xborderStyle.style == null) xborderStyle.style = border.RightBorder.Style?.Value.ToString();
                 if (border.RightBorder.Color != null) xborderStyle.color = ExtractColor(border.RightBorder.Color);
-                xborder.right = xborderStyle0;
+                xborder.right = xborderStyle;
             }
             return xborder;
         }
@@ -624,8 +620,7 @@ namespace CyleRia.Controllers
                     sharedFormulas.Add(cellFormulaSharedIndex, sharedFormula);
                 } else
                 {
-                    ssOpenXmlSharedFormula sharedFormula = new ssOpenXmlSharedFormula();
-                    if (sharedFormulas.TryGetValue(cellFormulaSharedIndex, out sharedFormula))
+                    if (sharedFormulas.TryGetValue(cellFormulaSharedIndex, out ssOpenXmlSharedFormula sharedFormula))
                     {
                         var refCol = GetColumnIndex(sharedFormula.reference);
                         var refRow = GetRowIndex(sharedFormula.reference);
@@ -643,29 +638,29 @@ namespace CyleRia.Controllers
                             if (name == "CellToken")
                             {
                                 var cellRef = GetCellRef(text);
-                                int tokenColIndex = 0;
+                                int tokenRowIndex = 0;
                                 bool useTokenRow = false;
                                 bool tokenRowAbsolute = false;
                                 if (cellRef.row != null)
                                 {
                                     useTokenRow = true;
-                                    tokenColIndex = cellRef.row.index;
+                                    tokenRowIndex = cellRef.row.index;
                                     tokenRowAbsolute = cellRef.row.isAbsolute;
                                     if (!tokenRowAbsolute) 
-                                        tokenColIndex += rowDiff;
+                                        tokenRowIndex += rowDiff;
                                 }
-                                int tokenRowIndex = 0;
+                                int tokenColIndex = 0;
                                 bool useTokenCol = false;
                                 bool tokenColAbsolute = false;
                                 if (cellRef.col != null)
                                 {
                                     useTokenCol = true;
-                                    tokenRowIndex = cellRef.col.index;
+                                    tokenColIndex = cellRef.col.index;
                                     tokenColAbsolute = cellRef.col.isAbsolute;
                                     if (!tokenColAbsolute) 
-                                        tokenRowIndex += colDiff;
+                                        tokenColIndex += colDiff;
                                 }
-                                text = GetReferenceFromIndex(tokenColIndex, tokenRowIndex, tokenRowAbsolute, tokenColAbsolute, useTokenRow, useTokenCol);
+                                text = GetReferenceFromIndex(tokenRowIndex, tokenColIndex, tokenRowAbsolute, tokenColAbsolute, useTokenRow, useTokenCol);
                             }
                             tokenFormula += text;
                         }
@@ -722,7 +717,7 @@ namespace CyleRia.Controllers
                 FontScheme = new FontScheme() { Val = FontSchemeValues.Minor }
             });
 
-            fonts.Count = (UInt32Value)(uint)fonts.ChildElements.Count;
+            fonts.Count = (uint)fonts.ChildElements.Count;
             stylesPart.Stylesheet.Fonts = fonts;
 
             // Fills
@@ -744,7 +739,7 @@ namespace CyleRia.Controllers
                 }
             });
 
-            fills.Count = (UInt32Value)(uint)fills.ChildElements.Count;
+            fills.Count = (uint)fills.ChildElements.Count;
             stylesPart.Stylesheet.Fills = fills;
 
             // borders
@@ -783,14 +778,14 @@ namespace CyleRia.Controllers
                 {
                     var _data = await reader.ReadToEndAsync();
                     var _queryParams = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(_data);
-                    data = (string)_queryParams["data"];
-                    fileName = (string)_queryParams["fileName"];
-                    filePath = (string)_queryParams["filePath"];
+                    data = _queryParams["data"];
+                    fileName = _queryParams["fileName"];
+                    filePath = _queryParams["filePath"];
                 }
                 if (!fileName.EndsWith(".xlsx")) fileName = fileName + ".xlsx";
                 fileName = Path.Combine(filePath, fileName);
 
-                var workbook = JsonConvert.DeserializeObject<ssOpenXmlWorkbookPart>(data);
+                var sourceWorkbookPart = JsonConvert.DeserializeObject<ssOpenXmlWorkbookPart>(data);
 
                 var spreadsheetDocument = SpreadsheetDocument.Create(fileName, SpreadsheetDocumentType.Workbook);
 
@@ -799,12 +794,12 @@ namespace CyleRia.Controllers
 
                 var xbookViews = spreadsheetDocument.WorkbookPart.Workbook.AppendChild(new BookViews());
                 var xworkbookView = xbookViews.AppendChild(new WorkbookView());
-                if (workbook.workbook.workbookView.activeTab != 0) xworkbookView.ActiveTab = workbook.workbook.workbookView.activeTab;
+                if (sourceWorkbookPart.workbook.workbookView.activeTab != 0) xworkbookView.ActiveTab = sourceWorkbookPart.workbook.workbookView.activeTab;
 
                 var sheets = spreadsheetDocument.WorkbookPart.Workbook.AppendChild(new Sheets());
 
                 var xdefinedNames = spreadsheetDocument.WorkbookPart.Workbook.AppendChild(new DefinedNames());
-                foreach (var definedName in workbook.workbook.definedNames)
+                foreach (var definedName in sourceWorkbookPart.workbook.definedNames)
                 {
                     var xdefinedName = xdefinedNames.AppendChild(new DefinedName());
                     xdefinedName.Name = definedName.name;
@@ -816,7 +811,7 @@ namespace CyleRia.Controllers
                 var sharedStringTablePart = workbookPart.AddNewPart<SharedStringTablePart>();
                 sharedStringTablePart.SharedStringTable = new SharedStringTable();
 
-                foreach (var sharedString in workbook.sharedStringTablePart.sharedStringTable)
+                foreach (var sharedString in sourceWorkbookPart.sharedStringTablePart.sharedStringTable)
                 {
                     sharedStringTablePart.SharedStringTable.AppendChild(new SharedStringItem(
                             new Text(sharedString)));
@@ -828,26 +823,26 @@ namespace CyleRia.Controllers
                 var stylesPart = workbookPart.AddNewPart<WorkbookStylesPart>();
                 stylesPart.Stylesheet = new Stylesheet();
 
-                if (workbook.workbookStylesPart.stylesheet.numFmts != null && workbook.workbookStylesPart.stylesheet.numFmts.Count > 0)
+                if (sourceWorkbookPart.workbookStylesPart.stylesheet.numFmts != null && sourceWorkbookPart.workbookStylesPart.stylesheet.numFmts.Count > 0)
                 {
                     var numberingFormats = new NumberingFormats();
-                    foreach (var numberingFormat in workbook.workbookStylesPart.stylesheet.numFmts)
+                    foreach (var numberingFormat in sourceWorkbookPart.workbookStylesPart.stylesheet.numFmts)
                     {
                         var xnumberingFormat = new NumberingFormat();
                         xnumberingFormat.NumberFormatId = numberingFormat.numFmtId;
                         if (numberingFormat.formatCode != null) xnumberingFormat.FormatCode = (StringValue)numberingFormat.formatCode;
                         numberingFormats.Append(xnumberingFormat);
                     }
-                    numberingFormats.Count = (UInt32Value)(uint)numberingFormats.ChildElements.Count;
+                    numberingFormats.Count = (uint)numberingFormats.ChildElements.Count;
                     stylesPart.Stylesheet.NumberingFormats = numberingFormats;
                 }
 
                 // Fonts
 
-                if (workbook.workbookStylesPart.stylesheet.fonts != null && workbook.workbookStylesPart.stylesheet.fonts.Count > 0)
+                if (sourceWorkbookPart.workbookStylesPart.stylesheet.fonts != null && sourceWorkbookPart.workbookStylesPart.stylesheet.fonts.Count > 0)
                 {
                     var fonts = new Fonts();
-                    foreach (var font in workbook.workbookStylesPart.stylesheet.fonts)
+                    foreach (var font in sourceWorkbookPart.workbookStylesPart.stylesheet.fonts)
                     {
                         var xfont = new Font();
 
@@ -892,15 +887,15 @@ namespace CyleRia.Controllers
 
                         fonts.Append(xfont);
                     }
-                    fonts.Count = (UInt32Value)(uint)fonts.ChildElements.Count;
+                    fonts.Count = (uint)fonts.ChildElements.Count;
                     stylesPart.Stylesheet.Fonts = fonts;
                 }
                 // Fills
 
-                if (workbook.workbookStylesPart.stylesheet.fills != null && workbook.workbookStylesPart.stylesheet.fills.Count > 0)
+                if (sourceWorkbookPart.workbookStylesPart.stylesheet.fills != null && sourceWorkbookPart.workbookStylesPart.stylesheet.fills.Count > 0)
                 {
                     var fills = new Fills();
-                    foreach (var fill in workbook.workbookStylesPart.stylesheet.fills)
+                    foreach (var fill in sourceWorkbookPart.workbookStylesPart.stylesheet.fills)
                     {
                         var xfill = new Fill();
                         var xpatternFill = new PatternFill();
@@ -926,15 +921,15 @@ namespace CyleRia.Controllers
                         xfill.Append(xpatternFill);
                         fills.Append(xfill);
                     }
-                    fills.Count = (UInt32Value)(uint)fills.ChildElements.Count;
+                    fills.Count = (uint)fills.ChildElements.Count;
                     stylesPart.Stylesheet.Fills = fills;
                 }
                 // borders
 
-                if (workbook.workbookStylesPart.stylesheet.borders != null && workbook.workbookStylesPart.stylesheet.borders.Count > 0)
+                if (sourceWorkbookPart.workbookStylesPart.stylesheet.borders != null && sourceWorkbookPart.workbookStylesPart.stylesheet.borders.Count > 0)
                 {
                     var borders = new Borders();
-                    foreach (var border in workbook.workbookStylesPart.stylesheet.borders)
+                    foreach (var border in sourceWorkbookPart.workbookStylesPart.stylesheet.borders)
                     {
                         var xborder = new Border();
                         if (border.top != null)
@@ -995,16 +990,16 @@ namespace CyleRia.Controllers
                         }
                         borders.Append(xborder);
                     }
-                    borders.Count = (UInt32Value)(uint)borders.ChildElements.Count;
+                    borders.Count = (uint)borders.ChildElements.Count;
                     stylesPart.Stylesheet.Borders = borders;
                 }
 
                 // cellXfs
 
-                if (workbook.workbookStylesPart.stylesheet.cellXfs != null && workbook.workbookStylesPart.stylesheet.cellXfs.Count > 0)
+                if (sourceWorkbookPart.workbookStylesPart.stylesheet.cellXfs != null && sourceWorkbookPart.workbookStylesPart.stylesheet.cellXfs.Count > 0)
                 {
                     var cellXfs = new CellFormats();
-                    foreach (var cellXf in workbook.workbookStylesPart.stylesheet.cellXfs)
+                    foreach (var cellXf in sourceWorkbookPart.workbookStylesPart.stylesheet.cellXfs)
                     {
                         var cellFormat = new CellFormat();
                         if (cellXf.numFmtId != null) cellFormat.NumberFormatId = (UInt32Value)cellXf.numFmtId;
@@ -1039,13 +1034,13 @@ namespace CyleRia.Controllers
                         }
                         cellXfs.Append(cellFormat);
                     }
-                    cellXfs.Count = (UInt32Value)(uint)cellXfs.ChildElements.Count;
+                    cellXfs.Count = (uint)cellXfs.ChildElements.Count;
                     stylesPart.Stylesheet.CellFormats = cellXfs;
                 }
 
                 stylesPart.Stylesheet.Save();
 
-                foreach (var sourceSheet in workbook.workbook.worksheets)
+                foreach (var sourceSheet in sourceWorkbookPart.workbook.worksheets)
                 {
                     var worksheetPart = workbookPart.AddNewPart<WorksheetPart>();
                     worksheetPart.Worksheet = new Worksheet();
@@ -1064,8 +1059,8 @@ namespace CyleRia.Controllers
                     var xsheetViews = worksheetPart.Worksheet.AppendChild(new SheetViews());
                     var xsheetView = xsheetViews.AppendChild(new SheetView());
                     xsheetView.WorkbookViewId = 0;
-                    var index = (uint)workbook.workbook.worksheets.IndexOf(sourceSheet);
-                    if (workbook.workbook.workbookView.activeTab == index)
+                    var index = (uint)sourceWorkbookPart.workbook.worksheets.IndexOf(sourceSheet);
+                    if (sourceWorkbookPart.workbook.workbookView.activeTab == index)
                         xsheetView.TabSelected = true;
                     if (sourceSheet.worksheetPart.worksheet.sheetView.topLeftCell != "A1")
                         xsheetView.TopLeftCell = sourceSheet.worksheetPart.worksheet.sheetView.topLeftCell;
@@ -1135,8 +1130,7 @@ namespace CyleRia.Controllers
                 workbookPart.Workbook.Save();
                 spreadsheetDocument.Close();
 
-                var x = base.Json(Classes.Shared.ReturnMessage(200, "Done"));
-                return x;
+                return Json(Shared.ReturnMessage(200, "Done"));
             }
             catch (Exception ex)
             {
