@@ -4,7 +4,7 @@ using CyleRia.Classes;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddControllers();
-builder.Services.AddRazorPages(options => options.RootDirectory = "/Models/Pages");
+builder.Services.AddRazorPages();
 builder.Services.AddDbContext<DatabaseContext>(options => options.UseSqlite(builder.Configuration.GetConnectionString("DatabaseContext")));
 
 var app = builder.Build();

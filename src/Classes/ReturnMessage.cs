@@ -9,9 +9,9 @@ namespace CyleRia.Classes
         public int status { set; get; }
         public string message { set; get; }
     }
-    public class ReturnMessage2
+    public class ReturnMessageWithCount
     {
-        public ReturnMessage2() { }
+        public ReturnMessageWithCount() { }
 
         public int status { set; get; }
         public string message { set; get; }

@@ -13,9 +13,9 @@ namespace CyleRia.Classes
             return new ReturnMessage { status = status, message = message };
         }
 
-        public static ReturnMessage2 ReturnMessage2(int status, string message, int? count)
+        public static ReturnMessageWithCount ReturnMessageWithCount(int status, string message, int? count)
         {
-            return new ReturnMessage2 { status = status, message = message, count = count };
+            return new ReturnMessageWithCount { status = status, message = message, count = count };
         }
 
         public static string generateTempFolder()

@@ -17,7 +17,7 @@ namespace CyleRia.Controllers
     [ApiController]
     public class DRAVATOController : SquirrelController
     {
-        private readonly string pw = "ZIP_PASSWORD_PLACEHOLDER";
+        private readonly string zipPassword = "ZIP_PASSWORD_PLACEHOLDER";
 
         private readonly DatabaseContext _context;
 
@@ -49,29 +49,23 @@ namespace CyleRia.Controllers
                     await file.CopyToAsync(stream);
                 }
 
-                string path = fullPath;
-                String targetDirectory = tempFolder;
-
                 FastZip fz = new FastZip();
-                fz.Password = pw;
-                fz.ExtractZip(path, targetDirectory, null);
-                DirectoryInfo extractDir = new DirectoryInfo(tempFolder);
+                fz.Password = zipPassword;
+                fz.ExtractZip(fullPath, tempFolder, null);
 
-                if (System.IO.File.Exists(path))
+                if (System.IO.File.Exists(fullPath))
                 {
-                    System.IO.File.Delete(path);
+                    System.IO.File.Delete(fullPath);
                 }
-                if (System.IO.File.Exists(Path.Combine(targetDirectory, "version")))
+                if (System.IO.File.Exists(Path.Combine(tempFolder, "version")))
                 {
-                    System.IO.File.Delete(Path.Combine(targetDirectory, "version"));
+                    System.IO.File.Delete(Path.Combine(tempFolder, "version"));
                 }
                 string loadFilePath = Path.Combine(tempFolder, "project.store");
 
-                string dataFile;
-                string dataString = await System.IO.File.ReadAllTextAsync(loadFilePath);
-                dataFile = dataString;
-                int localImageCount = hasLocalImages(dataFile);
-                return Json(Shared.ReturnMessage2(200, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "GalsaRia", "Squirrel", tempFolderName), localImageCount));
+                string dataFile = await System.IO.File.ReadAllTextAsync(loadFilePath);
+                int localImageCount = CountLocalImages(dataFile);
+                return Json(Shared.ReturnMessageWithCount(200, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "GalsaRia", "Squirrel", tempFolderName), localImageCount));
             }
             catch (Exception ex)  
             {
@@ -111,30 +105,24 @@ namespace CyleRia.Controllers
                     await stream.CopyToAsync(fileStream);
                 }
 
-                string path = fullPath;
-                String targetDirectory = tempFolder;
-
                 FastZip fz = new FastZip();
-                fz.Password = pw;
-                fz.ExtractZip(path, targetDirectory, null);
-                DirectoryInfo extractDir = new DirectoryInfo(tempFolder);
+                fz.Password = zipPassword;
+                fz.ExtractZip(fullPath, tempFolder, null);
 
-                if (System.IO.File.Exists(path))
+                if (System.IO.File.Exists(fullPath))
                 {
-                    System.IO.File.Delete(path);
+                    System.IO.File.Delete(fullPath);
                 }
-                if (System.IO.File.Exists(Path.Combine(targetDirectory, "version")))
+                if (System.IO.File.Exists(Path.Combine(tempFolder, "version")))
                 {
-                    System.IO.File.Delete(Path.Combine(targetDirectory, "version"));
+                    System.IO.File.Delete(Path.Combine(tempFolder, "version"));
                 }
                 string loadFilePath = Path.Combine(tempFolder, "project.store");
 
-                string dataFile;
-                string dataString = await System.IO.File.ReadAllTextAsync(loadFilePath);
-                dataFile = dataString;
-                int localImageCount = hasLocalImages(dataFile);
+                string dataFile = await System.IO.File.ReadAllTextAsync(loadFilePath);
+                int localImageCount = CountLocalImages(dataFile);
 
-                return Json(Shared.ReturnMessage2(200, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "GalsaRia", "Squirrel", tempFolderName), localImageCount));
+                return Json(Shared.ReturnMessageWithCount(200, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "GalsaRia", "Squirrel", tempFolderName), localImageCount));
             }
             catch (Exception ex)
             {
@@ -155,8 +143,7 @@ namespace CyleRia.Controllers
                     fileLocation = Shared.inSquirrelFolder(Path.Combine(fileLocation, formValues["path"]));
                     fileLocation = Path.Combine(fileLocation, "data.store");
                 }
-                string dataString = await System.IO.File.ReadAllTextAsync(fileLocation);
-                string dataFile = dataString;
+                string dataFile = await System.IO.File.ReadAllTextAsync(fileLocation);
                 return Json(Shared.ReturnMessage(200, dataFile));
             }
             catch (Exception e)
@@ -233,41 +220,41 @@ namespace CyleRia.Controllers
             }
         }
 
-        public static int hasLocalImages(string input)
+        public static int CountLocalImages(string input)
         {
             dynamic jsonObj = JsonConvert.DeserializeObject(input);
-            int hasLocalImages = 0;
+            int localImageCount = 0;
             if (jsonObj.properties != null && jsonObj.properties.backgroundImage.imageSourceFrom == "file")
             {
-                hasLocalImages++;
+                localImageCount++;
             }
             if (jsonObj.widgets != null && jsonObj.widgets.items != null)
             {
                 foreach (var item in jsonObj.widgets.items)
                 {
-                    hasLocalImages = hasLocalImagesRecursion(item, hasLocalImages);
+                    localImageCount = CountLocalImagesRecursion(item, localImageCount);
                 }
             }
-            return hasLocalImages;
+            return localImageCount;
         }
 
-        private static int hasLocalImagesRecursion(dynamic widget, int hasLocalImages)
+        private static int CountLocalImagesRecursion(dynamic widget, int localImageCount)
         {
             if (widget.type == "com.galsaria.squirrel.image" && widget.properties.imageSourceFrom == "file")
             {
-                hasLocalImages++;
+                localImageCount++;
             }
             if (widget.widgets != null && widget.widgets.items != null && widget.widgets.items.Count > 0)
             {
                 foreach (var subWidget in widget.widgets.items)
                 {
-                    hasLocalImages = hasLocalImagesRecursion(subWidget, hasLocalImages);
+                    localImageCount = CountLocalImagesRecursion(subWidget, localImageCount);
                 }
             }
-            return hasLocalImages;
+            return localImageCount;
         }
 
-        public static string ModifyLibraryAssets(string input, string tempFolder, string API)
+        public static string ModifyLibraryAssets(string input, string tempFolder, string apiKey)
         {
             dynamic jsonObj = JsonConvert.DeserializeObject(input);
             if (jsonObj.properties.backgroundImage.imageSourceFrom == "file")
@@ -277,7 +264,7 @@ namespace CyleRia.Controllers
                 string uploadURL = Shared.getDRAVEZACloudURL() + "/api/Asset/image";
                 var client = new RestClient(uploadURL);
                 var request = new RestRequest(Method.PUT);
-                request.AddHeader("X-DRAVATO-API", API);
+                request.AddHeader("X-DRAVATO-apiKey", apiKey);
                 request.AddFile("file", fullPath);
                 request.AddParameter("text/plain", "parentId=-1", ParameterType.RequestBody);
                 IRestResponse imageUploadResponse = client.Execute(request);
@@ -294,7 +281,7 @@ namespace CyleRia.Controllers
             {
                 foreach (var widget in jsonObj.widgets.items)
                 {
-                    ProcessWidget(widget, tempFolder, API);
+                    ProcessWidget(widget, tempFolder, apiKey);
                 }
 
             }
@@ -303,7 +290,7 @@ namespace CyleRia.Controllers
             return modifiedJson;
         }
 
-        private static void ProcessWidget(dynamic widget, string tempFolder, string API)
+        private static void ProcessWidget(dynamic widget, string tempFolder, string apiKey)
         {
             if (widget.type == "com.galsaria.squirrel.image" && widget.properties.imageSourceFrom == "file")
             {
@@ -312,7 +299,7 @@ namespace CyleRia.Controllers
                 string uploadURL = Shared.getDRAVEZACloudURL() + "/api/Asset/image";
                 var client = new RestClient(uploadURL);
                 var request = new RestRequest(Method.PUT);
-                request.AddHeader("X-DRAVATO-API", API);
+                request.AddHeader("X-DRAVATO-apiKey", apiKey);
                 request.AddFile("file", fullPath);
                 request.AddParameter("text/plain", "parentId=-1", ParameterType.RequestBody);
                 IRestResponse imageUploadResponse = client.Execute(request);
@@ -328,7 +315,7 @@ namespace CyleRia.Controllers
             {
                 foreach (var subWidget in widget.widgets.items)
                 {
-                    ProcessWidget(subWidget, tempFolder, API);
+                    ProcessWidget(subWidget, tempFolder, apiKey);
                 }
             }
         }
@@ -416,14 +403,14 @@ namespace CyleRia.Controllers
         [HttpGet("download/{dravatoFile}")]
         public async Task<IActionResult> DownloadDRAVATO([FromRoute] string dravatoFile)
         {
-            string uploadUrl = Shared.getCloudURL() + "/api/file/template/" + Uri.EscapeDataString(dravatoFile);
+            string downloadUrl = Shared.getCloudURL() + "/api/file/template/" + Uri.EscapeDataString(dravatoFile);
             string downloadFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "GalsaRia", "Squirrel", "template");
             try
             {
                 Directory.CreateDirectory(downloadFolder);
                 using (WebClient client = new WebClient())
                 {
-                    client.DownloadFile(uploadUrl, Path.Combine(downloadFolder, Path.GetFileName(dravatoFile) + ".dravato"));
+                    client.DownloadFile(downloadUrl, Path.Combine(downloadFolder, Path.GetFileName(dravatoFile) + ".dravato"));
                 }
                 return Json(Shared.ReturnMessage(200, Path.Combine(downloadFolder, Path.GetFileName(dravatoFile) + ".dravato")));
             }
@@ -622,21 +609,17 @@ namespace CyleRia.Controllers
                     await stream.CopyToAsync(fileStream);
                 }
 
-                string path = fullPath;
-                String targetDirectory = tempFolder;
-
                 FastZip fz = new FastZip();
-                fz.Password = pw;
-                fz.ExtractZip(path, targetDirectory, null);
-                DirectoryInfo extractDir = new DirectoryInfo(tempFolder);
+                fz.Password = zipPassword;
+                fz.ExtractZip(fullPath, tempFolder, null);
 
-                if (System.IO.File.Exists(path))
+                if (System.IO.File.Exists(fullPath))
                 {
-                    System.IO.File.Delete(path);
+                    System.IO.File.Delete(fullPath);
                 }
-                if (System.IO.File.Exists(Path.Combine(targetDirectory, "version")))
+                if (System.IO.File.Exists(Path.Combine(tempFolder, "version")))
                 {
-                    System.IO.File.Delete(Path.Combine(targetDirectory, "version"));
+                    System.IO.File.Delete(Path.Combine(tempFolder, "version"));
                 }
                 return Json(Shared.ReturnMessage(200, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "GalsaRia", "Squirrel", tempFolderName)));
             }
@@ -653,7 +636,7 @@ namespace CyleRia.Controllers
             {
                 string componentUUID;
                 string fileToCopy;
-                string executableLocation;
+                string tempFolderName;
                 string tempFolder;
                 using (StreamReader reader = new StreamReader((Request.Body)))
                 {
@@ -661,18 +644,18 @@ namespace CyleRia.Controllers
                     var formValues = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(text);
                     componentUUID = formValues["componentUUID"];
                     fileToCopy = formValues["path"];
-                    executableLocation = formValues["temp"];
+                    tempFolderName = formValues["temp"];
                 }
 
-                if (executableLocation == "")
+                if (tempFolderName == "")
                 {
                     string newTempFolder = Shared.generateTempFolder();
-                    executableLocation = Path.GetFileName(newTempFolder);
+                    tempFolderName = Path.GetFileName(newTempFolder);
                     tempFolder = newTempFolder;
                     Directory.CreateDirectory(Path.Combine(tempFolder, "assets"));
                 } else
                 {
-                    tempFolder = Shared.inSquirrelFolder(executableLocation);
+                    tempFolder = Shared.inSquirrelFolder(tempFolderName);
                 }
                 
                 if (fileToCopy.Length <= 0)
@@ -681,10 +664,10 @@ namespace CyleRia.Controllers
                 }
                 if (System.IO.File.Exists(fileToCopy))
                 {
-                    string file_extension = Path.GetExtension(fileToCopy);
+                    string fileExtension = Path.GetExtension(fileToCopy);
                     try
                     {
-                        string destFile = Path.Combine(tempFolder, "assets", Path.GetFileName(componentUUID + file_extension));
+                        string destFile = Path.Combine(tempFolder, "assets", Path.GetFileName(componentUUID + fileExtension));
                         System.IO.File.Copy(fileToCopy, destFile, true);
                         if (tempFolder.StartsWith("/"))
                         {
@@ -759,7 +742,6 @@ namespace CyleRia.Controllers
                 }
                 if (System.IO.File.Exists(pathToFile))
                 {
-                    string file_extension = Path.GetExtension(pathToFile);
                     try
                     {
                         string uploadURL =  Shared.getDRAVEZACloudURL() + "/api/Asset/image";
@@ -814,7 +796,7 @@ namespace CyleRia.Controllers
 
                 string zipFile = Path.Combine(dravatoTempFolder, dravatoFile);
                 FastZip fz = new FastZip();
-                fz.Password = pw;
+                fz.Password = zipPassword;
                 fz.CreateZip(zipFile, tempFolder, true, null);
 
                 Directory.Delete(tempFolder, true);

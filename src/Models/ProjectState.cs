@@ -9,7 +9,7 @@ namespace CyleRia.Models{
         public string name { get; set; }
         public ProjectStateProperties properties { get; set; } = new();
         public List<Binding> bindings { get; set; } = new();
-        public MigratonStatus migration { get; set; } = new MigratonStatus();
+        public MigrationStatus migration { get; set; } = new MigrationStatus();
         public Component widgets { get; set; } = new();
         public Component nonUIWidgets { get; set; } = new();
         public Component connections { get; set; } = new();
@@ -89,7 +89,7 @@ namespace CyleRia.Models{
         public ColorScheme colorScheme { get; set; } = new ColorScheme();
         public BackgroundImage backgroundImage = new BackgroundImage();
     }
-    public class MigratonStatus
+    public class MigrationStatus
     {
         public bool complete { get; set; }
         public string xcelsius { get; set; }
