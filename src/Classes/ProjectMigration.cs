@@ -10,7 +10,7 @@ using LabelWidget = CyleRia.Models.LabelWidget.Label;
 
 namespace CyleRia.Classes
 {
-    public static partial class ProjectMigration
+    public static class ProjectMigration
     {       
         private static void MigrateComponents(dynamic json)
         {

@@ -5,7 +5,14 @@ using CyleRia.Models.Migration;
 
 namespace CyleRia.Models.AreaChartWidget;
 
-public partial class Migration{
+public class Migration{
+    private readonly DatabaseContext _context;
+
+    public Migration(DatabaseContext context)
+    {
+        _context = context;
+    }
+
     public object parseComponentProperties(XElement component, int? parentX = 0, int? parentY = 0){
         var chart = new AreaChart();
         Cartesian.parseChartProperties(chart, chart.title, chart.subTitle, component, parentX, parentY);

@@ -8,8 +8,23 @@ using CyleRia.Models.Migration;
 
 namespace CyleRia.Models.CombinationChartWidget;
 
-public partial class Migration
+public class Migration
 {
+    #region private fields.....
+    private readonly DatabaseContext _context;
+    private readonly List<string> defaultColors = new List<string>
+    {
+        "65280", "3407616", "6749952", "10092032", "13434368", "16776960", "16695040", "16678656", "16662272", "16711680"
+    };
+    #endregion
+
+    #region Constructor...
+    public Migration(DatabaseContext context)
+    {
+        _context = context;
+    }
+    #endregion
+
 	public object parseComponentProperties(XElement component, int? parentX = 0, int? parentY = 0)
 	{
 		var chart = new CombinationChart();
