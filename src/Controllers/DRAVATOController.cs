@@ -210,7 +210,7 @@ namespace CyleRia.Controllers
                 Directory.Delete(tempFolder, true);
 
                 ProjectState project = ProjectState.getMetaData(root);
-                project.properties.colorScheme = ColorScheme.getFromXMl(root);
+                project.properties.colorScheme = ColorScheme.getFromXML(root);
                 project.widgets = (Component)new Models.GroupWidget.Migration(_context).parseChildComponents(root, 0, 0);
                 return Json(Shared.ReturnMessage(200, JsonConvert.SerializeObject(project)));
             }

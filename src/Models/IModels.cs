@@ -216,7 +216,7 @@ namespace CyleRia.Models
 
     public Fill background { get; set; } = new Fill("#FFFFFF", true);
 
-    public static ColorScheme getFromXMl(System.Xml.Linq.XElement canvas)
+    public static ColorScheme getFromXML(System.Xml.Linq.XElement canvas)
     {
       var scheme = new ColorScheme();
 

@@ -152,13 +152,13 @@ public class Migration{
     }
 
     public static List<XYLineSeries> parseSeries(XElement component){
-        var properpties = component.Element("properties").Elements("property");
+        var properties = component.Element("properties").Elements("property");
         var isStyle = component.Elements("styles").Any();
 
         // 01 Main properties
-        XElement[] seriesNames = parseSeriesXML(properpties, "seriesNames", "string");
-        XElement[] markSymbolTypes = parseSeriesXML(properpties, "markSymbolTypes", "number");
-        XElement[] axisBySeries = parseSeriesXML(properpties, "axisBySeries", "number");
+        XElement[] seriesNames = parseSeriesXML(properties, "seriesNames", "string");
+        XElement[] markSymbolTypes = parseSeriesXML(properties, "markSymbolTypes", "number");
+        XElement[] axisBySeries = parseSeriesXML(properties, "axisBySeries", "number");
         
         // 02 Styling
         XElement[] lineColors = null;

@@ -21,11 +21,11 @@ namespace CyleRia.Models.BIWS
     public class Attributes
     {
         public bool includeHeader { get; set; }
-        public List<InputOuput> input { get; set; } = new();
-        public List<InputOuput> output { get; set; } = new();
+        public List<InputOutput> input { get; set; } = new();
+        public List<InputOutput> output { get; set; } = new();
     }
 
-    public class InputOuput
+    public class InputOutput
     {
         public string name { get; set; }
         public string type { get; set; }

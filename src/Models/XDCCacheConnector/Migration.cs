@@ -33,12 +33,12 @@ namespace CyleRia.Models.XDCCacheConnector
             dynamic username = CyleRia.Models.Migration.Helper.parseXMLElement(allElements, "string", "myUser");
             dynamic password = CyleRia.Models.Migration.Helper.parseXMLElement(allElements, "string", "password");
             dynamic isMobile = CyleRia.Models.Migration.Helper.parseXMLElement(allElements, "bool", "useMobileAuth");
-            dynamic useIBCont = CyleRia.Models.Migration.Helper.parseXMLElement(allElements, "bool", "useIBConnection");
+            dynamic useIBConnection = CyleRia.Models.Migration.Helper.parseXMLElement(allElements, "bool", "useIBConnection");
             dynamic xdcPath = CyleRia.Models.Migration.Helper.parseXMLElement(allElements, "string", "myXDCPath");
             dynamic refreshOnLoad = CyleRia.Models.Migration.Helper.parseXMLElement(allElements, "bool", "refreshOnLoad");
             dynamic refreshOnInterval = CyleRia.Models.Migration.Helper.parseXMLElement(allElements, "bool", "refreshOnInterval");
             dynamic refreshIntervalInMS = CyleRia.Models.Migration.Helper.parseXMLElement(allElements, "int", "refreshIntervalInMS");
-            if ((isMobile != null && !isMobile) || (useIBCont != null && useIBCont))
+            if ((isMobile != null && !isMobile) || (useIBConnection != null && useIBConnection))
             {
                 if (connectionManager == null)
                 {

@@ -68,9 +68,9 @@ namespace CyleRia.Models.XDCQuery
             string myUserSt = myUser != null ? (string)myUser : connectionManager?.user;
             string passwordSt = password != null ? (string)password : connectionManager?.pass;
 
-            bool hastUserAndPass = (myUserSt != null) && (passwordSt != null);
+            bool hasUserAndPass = (myUserSt != null) && (passwordSt != null);
 
-            if (hastUserAndPass)
+            if (hasUserAndPass)
             {
                 model.auth.token = GenerateToken(myUserSt + ":" + passwordSt);
             }

@@ -140,7 +140,7 @@ public class Migration
                                 tmpObj.property = "refresh.cell";
                                 break;
                             case "loadRanges_ary":
-                                var rangPath = item.Element("value")
+                                var rangePath = item.Element("value")
                                 .Element("binding")
                                 .Element("endpoint")
                                 .Element("chain")
@@ -158,11 +158,11 @@ public class Migration
                                 .Where(el => el.Attribute("id")?.Value == "value")
                                 .FirstOrDefault()
                                 .Value;
-                                var rid = decimal.ToInt32(Convert.ToDecimal(rangPath, System.Globalization.CultureInfo.InvariantCulture));
+                                var rid = decimal.ToInt32(Convert.ToDecimal(rangePath, System.Globalization.CultureInfo.InvariantCulture));
                                 tmpObj.property = "range." + rid + ".data";
                                 break;
                             case "xmlItems":
-                                var rangID = item.Element("value")
+                                var rangeID = item.Element("value")
                                 .Element("binding")
                                 .Element("endpoint")
                                 .Element("chain")
@@ -170,7 +170,7 @@ public class Migration
                                 .First()
                                 .Element("property")
                                 .Value;
-                                var rid2 = decimal.ToInt32(Convert.ToDecimal(rangID, System.Globalization.CultureInfo.InvariantCulture));
+                                var rid2 = decimal.ToInt32(Convert.ToDecimal(rangeID, System.Globalization.CultureInfo.InvariantCulture));
                                 tmpObj.property = "range." + rid2 + ".data";
                                 break;
                             default:
@@ -187,13 +187,13 @@ public class Migration
                 }//skip if nothing is found
                 else if (tmpObj.property == null)
                 {
-                    var pushmissed = new MissedBinding()
+                    var missedBinding = new MissedBinding()
                     {
                         ComponentName = typeof(Migration).Namespace,
                         PropertyName = tmpObj.type
                     };
 
-                    _context.MissedBindings.Add(pushmissed);
+                    _context.MissedBindings.Add(missedBinding);
                     await _context.SaveChangesAsync();
                 }
             }
