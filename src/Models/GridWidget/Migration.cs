@@ -11,7 +11,7 @@ namespace CyleRia.Models.GridWidget
 {
     public class Migration
     {
-        private const string gridWith = "68";
+        private const string gridWidth = "68";
         private readonly DatabaseContext _context;
         private readonly List<string> defaultColors = new()
         {
@@ -116,7 +116,7 @@ namespace CyleRia.Models.GridWidget
             {
                 columnWidthsValue[i] = new XElement("number")
                 {
-                    Value = gridWith,
+                    Value = gridWidth,
                 };
             }
 
@@ -144,10 +144,10 @@ namespace CyleRia.Models.GridWidget
                 var stylesProperties = component.Element("styles")
                                       .Elements("property");
 
-                dynamic stylesFonstSize = Helper.parseXMLStyle(stylesProperties, "int", "valueStyleName.fontSize");
-                if (stylesFonstSize == null)
+                dynamic stylesFontSize = Helper.parseXMLStyle(stylesProperties, "int", "valueStyleName.fontSize");
+                if (stylesFontSize == null)
                 {
-                    stylesFonstSize = 12;
+                    stylesFontSize = 12;
                 }
 
                 dynamic stylesFontWeight = Helper.parseXMLStyle(stylesProperties, "string", "valueStyleName.fontWeight");
@@ -208,7 +208,7 @@ namespace CyleRia.Models.GridWidget
                     }
                 }
 
-                XElement[] fontSizes = CreateElementArray(scoreCard.series.Count, "number", stylesFonstSize.ToString());
+                XElement[] fontSizes = CreateElementArray(scoreCard.series.Count, "number", stylesFontSize.ToString());
 
                 if (fontSizes != null && fontSizes.Any())
                 {

@@ -412,12 +412,12 @@ namespace CyleRia.Models.LabelWidget
                     {
                         if (tmpBindObject.property is null)
                         {
-                            var missedobj = new MissedBinding
+                            var missedBinding = new MissedBinding
                             {
                                 ComponentName = typeof(Migration).Namespace.ToString(),
                                 PropertyName = tmpBindObject.type
                             };
-                            _context.MissedBindings.Add(missedobj);
+                            _context.MissedBindings.Add(missedBinding);
                             await _context.SaveChangesAsync();
                         }
                     }

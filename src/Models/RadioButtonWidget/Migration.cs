@@ -72,12 +72,12 @@ namespace CyleRia.Models.RadioButtonWidget
                 List<DataInsertion> dataInsertionTmp = new List<DataInsertion>();
                 for (int i = 0; i < seriesArray.Count(); i++)
                 {
-                    var seriesEectProperties = seriesArray.ElementAt(i).Element("object")!.Elements("property");
+                    var seriesObjectProperties = seriesArray.ElementAt(i).Element("object")!.Elements("property");
 
-                    string? displayName = (seriesEectProperties.Where(s => s.Attribute("id")!.Value == "key")
+                    string? displayName = (seriesObjectProperties.Where(s => s.Attribute("id")!.Value == "key")
                         .FirstOrDefault())?.Value;
 
-                    string? insertionType = (seriesEectProperties.Where(s => s.Attribute("id")!.Value == "value")
+                    string? insertionType = (seriesObjectProperties.Where(s => s.Attribute("id")!.Value == "value")
                         .FirstOrDefault())?.Value;
 
                     switch (insertionType)
@@ -502,9 +502,9 @@ namespace CyleRia.Models.RadioButtonWidget
             {
                 for (int i = 0; i < seriesArray.Count(); i++)
                 {
-                    var seriesEectProperties = seriesArray.ElementAt(i).Element("object")!.Elements("property");
+                    var seriesObjectProperties = seriesArray.ElementAt(i).Element("object")!.Elements("property");
 
-                    string? displayName = seriesEectProperties.Where(s => s.Attribute("id")!.Value == "key").FirstOrDefault()?.Value;
+                    string? displayName = seriesObjectProperties.Where(s => s.Attribute("id")!.Value == "key").FirstOrDefault()?.Value;
                     if (displayName == SerieName)
                     {
                         returnInt = i;

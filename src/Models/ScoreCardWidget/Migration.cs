@@ -98,10 +98,10 @@ namespace CyleRia.Models.ScoreCardWidget
                 propertyList.enableRowSelection = selectableRows;
             }
 
-            dynamic endinBlankRows = Helper.parseXMLElement(xmlElement, "bool", "ignoreEndBlanks");
-            if (endinBlankRows != null)
+            dynamic ignoreEndBlankRows = Helper.parseXMLElement(xmlElement, "bool", "ignoreEndBlanks");
+            if (ignoreEndBlankRows != null)
             {
-                propertyList.ignoreEndBlanks.inRows = endinBlankRows;
+                propertyList.ignoreEndBlanks.inRows = ignoreEndBlankRows;
             }
 
             dynamic endingBlankCols = Helper.parseXMLElement(xmlElement, "bool", "ignoreEndBlanksInCols");

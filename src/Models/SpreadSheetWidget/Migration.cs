@@ -10,7 +10,7 @@ namespace CyleRia.Models.SpreadSheetWidget;
 
 public class Migration
 {
-    private const string gridWith = "68";
+    private const string gridWidth = "68";
     private readonly DatabaseContext _context;
 
     private readonly List<string> defaultColors = new()
@@ -84,7 +84,7 @@ public class Migration
 
         var columnWidths = new XElement[numberOfColumns ?? 0];
         for (var i = 0; i < columnWidths.Length; i++)
-            columnWidths[i] = new XElement("number") { Value = gridWith };
+            columnWidths[i] = new XElement("number") { Value = gridWidth };
 
         CreateSeries(properties, componentProperties, columnWidths);
         componentProperties.enableRowSelection = true;
@@ -124,10 +124,10 @@ public class Migration
                 {
                     if (!componentProperties.series[i].alert.enabled)
                     {
-                        var calcuatedColors = CalculateDefaultColors(3);
-                        for (var j = 0; j < calcuatedColors.Length; j++)
+                        var calculatedColors = CalculateDefaultColors(3);
+                        for (var j = 0; j < calculatedColors.Length; j++)
                         {
-                            componentProperties.series[i].alert.range[j].rangeColor.color[0].color = calcuatedColors[j];
+                            componentProperties.series[i].alert.range[j].rangeColor.color[0].color = calculatedColors[j];
                             componentProperties.series[i].alert.range[j].rangeColor.enabled = true;
                         }
                     }
@@ -261,11 +261,11 @@ public class Migration
     {
         for (var i = series ?? 0; i < (series + 1 ?? propertyList.series.Count); i++)
         {
-            var calcuatedColors =
+            var calculatedColors =
                 CalculateDefaultColors(propertyList.series[i].alert.range.Count());
             for (var j = 0; j < propertyList.series[i].alert.range.Count - 1; j++)
             {
-                propertyList.series[i].alert.range[j].rangeColor.color[0].color = calcuatedColors[j];
+                propertyList.series[i].alert.range[j].rangeColor.color[0].color = calculatedColors[j];
                 propertyList.series[i].alert.range[j].rangeColor.enabled = true;
             }
         }
