@@ -214,8 +214,7 @@ namespace CyleRia.Classes
             MigrateProperties(ds);
             MigrateComponents(ds);
 
-            dataStore = ds.ToString(Newtonsoft.Json.Formatting.None);
-            return dataStore;
+            return ds.ToString(Newtonsoft.Json.Formatting.None);
         }
 
         private static void MigrateProperties(dynamic json)

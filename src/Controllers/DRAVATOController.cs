@@ -286,8 +286,7 @@ namespace CyleRia.Controllers
 
             }
 
-            var modifiedJson = JsonConvert.SerializeObject(jsonObj);
-            return modifiedJson;
+            return JsonConvert.SerializeObject(jsonObj);
         }
 
         private static void ProcessWidget(dynamic widget, string tempFolder, string apiKey)

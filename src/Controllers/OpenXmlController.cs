@@ -323,8 +323,7 @@ namespace CyleRia.Controllers
         {
             Regex regex = new Regex("\\d+");
             var match = regex.Match(cellReference);
-            var rowIndex = int.Parse(match.Value);
-            return rowIndex;
+            return int.Parse(match.Value);
         }
         // ------------------------------------------------------------------------------------------------
         private static string GetExcelColumnName(int columnNumber)
