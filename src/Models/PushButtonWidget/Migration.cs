@@ -24,7 +24,7 @@ namespace CyleRia.Models.PushButtonWidget
 
         public object parseComponentProperties(XElement component, int? parentX = 0, int? parentY = 0)
         {
-            var returnArray = new Label();
+            var returnArray = new PushButton();
 
             returnArray.label.font.align = "center";
             returnArray.border.radius.topRight = 2;

@@ -2,7 +2,7 @@ using CyleRia.Models.Migration;
 
 namespace CyleRia.Models.PushButtonWidget;
 
-public class Label : Controls
+public class PushButton : Controls
 {
 	public TextLabel label { get; set; } = new TextLabel();
 	public PushButtonStyle style { get; set; } = new PushButtonStyle();
